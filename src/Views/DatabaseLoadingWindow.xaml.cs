@@ -1,0 +1,15 @@
+using System.Windows;
+
+namespace WorkingHours.Views
+{
+    /// <summary>
+    /// DatabaseLoadingWindow
+    /// </summary>
+    public partial class DatabaseLoadingWindow : Window
+    {
+        public DatabaseLoadingWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace WorkingHours.ViewModels
+{
+    public class EmployeeWorkingSchedulesItemViewModel
+    {
+        public int? Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace WorkingHours.ViewModels
+{
+    public class GeneralSubreportLeaveViewModel
+    {
+        public string Total
+        {
+            get;
+            set;
+        }
+    }
+}
