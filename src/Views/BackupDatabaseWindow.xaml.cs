@@ -25,7 +25,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.BackupDatabaseWindow))
+                if (!UserService.Claims.Contains(UserClaimType.DatabaseSettings))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

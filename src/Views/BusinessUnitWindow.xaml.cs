@@ -26,7 +26,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.RegistersBusinessUnitsEdit))
+                if (!UserService.Claims.Contains(UserClaimType.BusinessUnitsRegister))
                 {
                     Close();
                     log.Warn("Window_Loaded", UserService.username, null, "Unauthorized");

@@ -34,7 +34,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.RegistersBusinessUnitsEdit))
+                if (!UserService.Claims.Contains(UserClaimType.BusinessUnitsRegister))
                 {
                     Close();
                     log.Warn("Window_Loaded", UserService.username, null, "Unauthorized");
@@ -226,7 +226,7 @@ namespace WorkingHours.Views
                     EmployeesListWindow wnd = new EmployeesListWindow()
                     {
                         Title = Registers.BusinessUnits_Title_EmployeesList + model.Name,
-                        listType = EmployeesListType.BusinessUnitEmployees,
+                        listType = EmployeesListType.BusinessUnit,
                         listId = model.Id,
                     };
                     wnd.ShowDialog();

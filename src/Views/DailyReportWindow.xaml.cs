@@ -30,7 +30,7 @@ namespace WorkingHours.Views
                 InitializeComponent();
                 Date_dp.SelectedDate = DateTime.Now;
                 Report_rv.Load += Report_Load;
-                log.Info(nameof(DailyReportWindow), UserService.username, $"Selected date:{Date_dp.SelectedDate}", message: "Success");
+                log.Info(nameof(DailyReportWindow), UserService.username, $"Selected date:{Date_dp.SelectedDate}", customisedMessage: "Success");
             }
             catch (Exception ex)
             {
@@ -43,10 +43,10 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.Commisioner))
+                if (!UserService.Claims.Contains(UserClaimType.DailyReport))
                 {
                     Close();
-                    log.Warn(nameof(Window_Loaded), UserService.username, message: "Unauthorized");
+                    log.Warn(nameof(Window_Loaded), UserService.username, customisedMessage: "Unauthorized");
                     return;
                 }
 
@@ -64,7 +64,7 @@ namespace WorkingHours.Views
                 BusinessUnit_sl.ItemsSource = businessUnits;
                 BusinessUnit_sl.SelectedIndex = 0;
 
-                log.Info(nameof(Window_Loaded), UserService.username, message: "Success");
+                log.Info(nameof(Window_Loaded), UserService.username, customisedMessage: "Success");
             }
             catch (Exception ex)
             {
@@ -78,7 +78,7 @@ namespace WorkingHours.Views
             {
                 reportItemsDataSource.Value = GetItems(Date_dp.SelectedDate ?? DateTime.Today, Working_cb.IsChecked ?? false, NotWorking_cb.IsChecked ?? false, (int)Employee_sl.SelectedValue, (int)BusinessUnit_sl.SelectedValue);
                 Report_rv.RefreshReport();
-                log.Info(nameof(ShowButton_Click), UserService.username, $"Date:{Date_dp.SelectedDate ?? DateTime.Today};Working:{Working_cb.IsChecked ?? false};NotWorking:{NotWorking_cb.IsChecked ?? false};EmployeeId:{Employee_sl.SelectedValue};BusinessUnitId:{BusinessUnit_sl.SelectedValue}", message: "Success");
+                log.Info(nameof(ShowButton_Click), UserService.username, $"Date:{Date_dp.SelectedDate ?? DateTime.Today};Working:{Working_cb.IsChecked ?? false};NotWorking:{NotWorking_cb.IsChecked ?? false};EmployeeId:{Employee_sl.SelectedValue};BusinessUnitId:{BusinessUnit_sl.SelectedValue}", customisedMessage: "Success");
             }
             catch (Exception ex)
             {
@@ -116,11 +116,11 @@ namespace WorkingHours.Views
                     Report_rv.RefreshReport();
 
                     isReportLoaded = true;
-                    log.Info(nameof(Report_Load), UserService.username, message: "Success");
+                    log.Info(nameof(Report_Load), UserService.username, customisedMessage: "Success");
                 }
                 else
                 {
-                    log.Warn(nameof(Report_Load), UserService.username, message: "Report already loaded");
+                    log.Warn(nameof(Report_Load), UserService.username, customisedMessage: "Report already loaded");
                 }
             }
             catch (Exception ex)
@@ -154,12 +154,12 @@ namespace WorkingHours.Views
                 else
                 {
                     _ = MessageBox.Show(Reports.DailyReport_Save_Error);
-                    log.Error(nameof(ExportToCSV_Click), UserService.username, message: "Result is false");
+                    log.Error(nameof(ExportToCSV_Click), UserService.username, customisedMessage: "Result is false");
                     return;
                 }
 
                 System.IO.File.WriteAllText(filename, sb.ToString());
-                log.Info(nameof(ExportToCSV_Click), UserService.username, message: "Success");
+                log.Info(nameof(ExportToCSV_Click), UserService.username, customisedMessage: "Success");
             }
             catch (Exception ex)
             {
@@ -193,12 +193,12 @@ namespace WorkingHours.Views
                 else
                 {
                     _ = MessageBox.Show(Reports.DailyReport_Save_Error);
-                    log.Error(nameof(ExportToCSVwithDate_Click), UserService.username, message: "Result is false");
+                    log.Error(nameof(ExportToCSVwithDate_Click), UserService.username, customisedMessage: "Result is false");
                     return;
                 }
 
                 System.IO.File.WriteAllText(filename, sb.ToString());
-                log.Info(nameof(ExportToCSVwithDate_Click), UserService.username, message: "Success");
+                log.Info(nameof(ExportToCSVwithDate_Click), UserService.username, customisedMessage: "Success");
             }
             catch (Exception ex)
             {
@@ -246,7 +246,7 @@ namespace WorkingHours.Views
                         });
                     }
                 }
-                log.Info(nameof(GetItems), UserService.username, $"Date:{selectedDate};Working:{working};NotWorking:{notWorking};EmployeeId:{employeeId};BusinessUnitId:{businessUnitId}", message:"Success");
+                log.Info(nameof(GetItems), UserService.username, $"Date:{selectedDate};Working:{working};NotWorking:{notWorking};EmployeeId:{employeeId};BusinessUnitId:{businessUnitId}", customisedMessage:"Success");
                 return items;
             }
             catch (Exception ex)
@@ -261,7 +261,7 @@ namespace WorkingHours.Views
             try
             {
                 bool result = employee.Events.Any(ev => ev.Created.Date == selectedDate.Date && ev.Type == EventType.RegularEntrance);
-                log.Debug(nameof(CheckDatePresence), UserService.username, $"EmployeeId:{employee.Id};EmployeeData:{employee.FullNameAndPersonalNumber};Date:{selectedDate}", message: "Success");
+                log.Debug(nameof(CheckDatePresence), UserService.username, $"EmployeeId:{employee.Id};EmployeeData:{employee.FullNameAndPersonalNumber};Date:{selectedDate}", customisedMessage: "Success");
                 return result;
             }
             catch (Exception ex)

@@ -37,7 +37,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.EditCards))
+                if (!UserService.Claims.Contains(UserClaimType.EmployeesRegister))
                 {
                     Close();
                     log.Warn("Window_Loaded", UserService.username, null, "Unauthorized");
@@ -519,7 +519,7 @@ namespace WorkingHours.Views
                                         {
                                             serialCommunication.AddCommand(ControllerCommandType.RemoveCardForWrite, controller.NodeId, model.CurrentControllerPosition);
                                         }
-                                        serialCommunication.AddCommand(ControllerCommandType.AddCardFromSoftware, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value, model.Pin.Value, model.Authentication);
+                                        serialCommunication.AddCommand(ControllerCommandType.WriteCard, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value, model.Pin.Value, model.Authentication);
                                     }
                                     else
                                     {
@@ -549,7 +549,7 @@ namespace WorkingHours.Views
                                         {
                                             ipCommunication.AddCommand(ControllerCommandType.RemoveCardForWrite, controller.NodeId, model.CurrentControllerPosition);
                                         }
-                                        ipCommunication.AddCommand(ControllerCommandType.AddCardFromSoftware, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value, model.Pin.Value, model.Authentication);
+                                        ipCommunication.AddCommand(ControllerCommandType.WriteCard, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value, model.Pin.Value, model.Authentication);
                                     }
                                     else
                                     {
@@ -579,7 +579,7 @@ namespace WorkingHours.Views
                                         {
                                             dnsCommunication.AddCommand(ControllerCommandType.RemoveCardForWrite, controller.NodeId, model.CurrentControllerPosition);
                                         }
-                                        dnsCommunication.AddCommand(ControllerCommandType.AddCardFromSoftware, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value, model.Pin.Value, model.Authentication);
+                                        dnsCommunication.AddCommand(ControllerCommandType.WriteCard, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value, model.Pin.Value, model.Authentication);
                                     }
                                     else
                                     {
@@ -615,7 +615,7 @@ namespace WorkingHours.Views
                                 {
                                     if (model.ControllerPosition != 0)
                                     {
-                                        serialCommunication.AddCommand(ControllerCommandType.RemoveCardFromSoftware, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value);
+                                        serialCommunication.AddCommand(ControllerCommandType.RemoveCard, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value);
                                     }
                                     else
                                     {
@@ -634,7 +634,7 @@ namespace WorkingHours.Views
                                 {
                                     if (model.ControllerPosition != 0)
                                     {
-                                        ipCommunication.AddCommand(ControllerCommandType.RemoveCardFromSoftware, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value);
+                                        ipCommunication.AddCommand(ControllerCommandType.RemoveCard, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value);
                                     }
                                     else
                                     {
@@ -653,7 +653,7 @@ namespace WorkingHours.Views
                                 {
                                     if (model.ControllerPosition != 0)
                                     {
-                                        dnsCommunication.AddCommand(ControllerCommandType.RemoveCardFromSoftware, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value);
+                                        dnsCommunication.AddCommand(ControllerCommandType.RemoveCard, controller.NodeId, model.ControllerPosition, model.Card1Part.Value, model.Card2Part.Value);
                                     }
                                     else
                                     {

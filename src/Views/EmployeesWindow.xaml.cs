@@ -29,10 +29,10 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.ViewEmployees))
+                if (!UserService.Claims.Contains(UserClaimType.EmployeesRegister))
                 {
                     Close();
-                    log.Warn(memberName: nameof(Window_Loaded), userName: UserService.username, values: null, message: "Unauthorized");
+                    log.Warn(memberName: nameof(Window_Loaded), userName: UserService.username, values: null, customisedMessage: "Unauthorized");
 
                     return;
                 }
@@ -116,11 +116,11 @@ namespace WorkingHours.Views
                 WorkPosition_sl.SelectionChanged += FilterChanged_Click;
                 WorkingSchedule_sl.SelectionChanged += FilterChanged_Click;
 
-                log.Info(memberName: nameof(Window_Loaded), userName: UserService.username, values: null, message: "Success");
+                log.Info(memberName: nameof(Window_Loaded), userName: UserService.username, values: null, customisedMessage: "Success");
             }
             catch (System.Exception ex)
             {
-                log.Error(memberName: nameof(Window_Loaded), userName: UserService.username, values: null, message: "", ex: ex);
+                log.Error(memberName: nameof(Window_Loaded), userName: UserService.username, values: null, customisedMessage: "", exception: ex);
             }
         }
 
@@ -130,13 +130,13 @@ namespace WorkingHours.Views
             {
                 ControllersEmployeesWindow controllersEmployeesWindow = new ControllersEmployeesWindow();
 
-                log.Info(memberName: nameof(ControllersButton_Click), userName: UserService.username, values: null, message: "Success: Before");
+                log.Info(memberName: nameof(ControllersButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: Before");
                 controllersEmployeesWindow.ShowDialog();
-                log.Info(memberName: nameof(ControllersButton_Click), userName: UserService.username, values: null, message: "Success: After");
+                log.Info(memberName: nameof(ControllersButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: After");
             }
             catch (System.Exception ex)
             {
-                log.Error(memberName: nameof(ControllersButton_Click), userName: UserService.username, values: null, message: "", ex: ex);
+                log.Error(memberName: nameof(ControllersButton_Click), userName: UserService.username, values: null, customisedMessage: "", exception: ex);
             }
         }
 
@@ -149,12 +149,12 @@ namespace WorkingHours.Views
                     Title = WorkingHours.Resources.Employees.Employee_Title_Add
                 };
 
-                log.Info(memberName: nameof(AddButton_Click), userName: UserService.username, values: null, message: "Success: Before");
+                log.Info(memberName: nameof(AddButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: Before");
                 employeeWindow.ShowDialog();
                 if (employeeWindow.DialogResult.HasValue && employeeWindow.DialogResult.Value)
                 {
                     employees.Employees.Insert(index: 0, employeeWindow.employeeFromList);
-                    log.Info(memberName: nameof(AddButton_Click), userName: UserService.username, values: null, message: "Success: After");
+                    log.Info(memberName: nameof(AddButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: After");
                 }
                 else
                 {
@@ -164,7 +164,7 @@ namespace WorkingHours.Views
             }
             catch (System.Exception ex)
             {
-                log.Error(memberName: nameof(AddButton_Click), userName: UserService.username, values: null, message: "", ex: ex);
+                log.Error(memberName: nameof(AddButton_Click), userName: UserService.username, values: null, customisedMessage: "", exception: ex);
             }
         }
 
@@ -180,7 +180,7 @@ namespace WorkingHours.Views
                         employeeFromList = selectedEmployee
                     };
 
-                    log.Info(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: $"Item id:{selectedEmployee.Id}", message: "Success: Before");
+                    log.Info(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: $"Item id:{selectedEmployee.Id}", customisedMessage: "Success: Before");
                     employeeWindow.ShowDialog();
                     if (employeeWindow.DialogResult.HasValue && employeeWindow.DialogResult.Value)
                     {
@@ -203,26 +203,26 @@ namespace WorkingHours.Views
 
                             dgr.Background.BeginAnimation(SolidColorBrush.ColorProperty, colorAnimation);
 
-                            log.Info(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: selectedEmployee.Id.ToString(), message: "Success: After");
+                            log.Info(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: selectedEmployee.Id.ToString(), customisedMessage: "Success: After");
                         }
                         else
                         {
-                            log.Warn(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: $"Item id:{selectedEmployee.Id}", message: "Employees_dg is null");
+                            log.Warn(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: $"Item id:{selectedEmployee.Id}", customisedMessage: "Employees_dg is null");
                         }
                     }
                     else
                     {
-                        log.Warn(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: "Dialog result:" + (employeeWindow.DialogResult.HasValue ? employeeWindow.DialogResult.ToString() : null), message: "Dialog result not true");
+                        log.Warn(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: "Dialog result:" + (employeeWindow.DialogResult.HasValue ? employeeWindow.DialogResult.ToString() : null), customisedMessage: "Dialog result not true");
                     }
                 }
                 else
                 {
-                    log.Error(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", message: "Not valid model", ex: null);
+                    log.Error(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", customisedMessage: "Not valid model", exception: null);
                 }
             }
             catch (System.Exception ex)
             {
-                log.Error(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", message: "", ex: ex);
+                log.Error(memberName: nameof(ChangeButton_Click), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", customisedMessage: "", exception: ex);
             }
         }
 
@@ -237,11 +237,11 @@ namespace WorkingHours.Views
                     Confirm = WorkingHours.Resources.Employees.Employees_Modal_RemoveEmployeeNotice_Btn
                 });
 
-                log.Info(memberName: nameof(RemoveButton_Click), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", message: "Success");
+                log.Info(memberName: nameof(RemoveButton_Click), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", customisedMessage: "Success");
             }
             catch (System.Exception ex)
             {
-                log.Error(memberName: nameof(RemoveButton_Click), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", message: "", ex: ex);
+                log.Error(memberName: nameof(RemoveButton_Click), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", customisedMessage: "", exception: ex);
             }
         }
 
@@ -251,13 +251,13 @@ namespace WorkingHours.Views
             {
                 SyncCardsWindow syncCardsWindow = new SyncCardsWindow();
 
-                log.Info(memberName: nameof(SyncCardsButton_Click), userName: UserService.username, values: null, message: "Success: Before");
+                log.Info(memberName: nameof(SyncCardsButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: Before");
                 syncCardsWindow.ShowDialog();
-                log.Info(memberName: nameof(SyncCardsButton_Click), userName: UserService.username, values: null, message: "Success: After");
+                log.Info(memberName: nameof(SyncCardsButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: After");
             }
             catch (System.Exception ex)
             {
-                log.Error(memberName: nameof(SyncCardsButton_Click), userName: UserService.username, values: null, message: "", ex: ex);
+                log.Error(memberName: nameof(SyncCardsButton_Click), userName: UserService.username, values: null, customisedMessage: "", exception: ex);
             }
         }
 
@@ -307,13 +307,13 @@ namespace WorkingHours.Views
                     dataGridReportReportDataSource: dataGridEmployeesReportHeaderReportDataSource,
                     dataGridItemReportDataSource: dataGridEmployeesReportItemReportDataSource);
 
-                log.Info(memberName: nameof(PrintButton_Click), userName: UserService.username, values: null, message: "Success: Before");
+                log.Info(memberName: nameof(PrintButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: Before");
                 dataGridReportWindow.ShowDialog();
-                log.Info(memberName: nameof(PrintButton_Click), userName: UserService.username, values: null, message: "Success: After");
+                log.Info(memberName: nameof(PrintButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: After");
             }
             catch (System.Exception ex)
             {
-                log.Error(memberName: nameof(PrintButton_Click), userName: UserService.username, values: null, message: "", ex: ex);
+                log.Error(memberName: nameof(PrintButton_Click), userName: UserService.username, values: null, customisedMessage: "", exception: ex);
             }
         }
 
@@ -324,14 +324,14 @@ namespace WorkingHours.Views
                 Remove_btn.IsEnabled = true;
                 Change_btn.IsEnabled = true;
 
-                log.Info(memberName: nameof(Employees_dg_SelectionChanged), userName: UserService.username, values: $"Item id:{selectedEmployee.Id}", message: "Selected");
+                log.Info(memberName: nameof(Employees_dg_SelectionChanged), userName: UserService.username, values: $"Item id:{selectedEmployee.Id}", customisedMessage: "Selected");
             }
             else
             {
                 Remove_btn.IsEnabled = false;
                 Change_btn.IsEnabled = false;
 
-                log.Info(memberName: nameof(Employees_dg_SelectionChanged), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", message: "Not selected");
+                log.Info(memberName: nameof(Employees_dg_SelectionChanged), userName: UserService.username, values: $"Selected index:{Employees_dg.SelectedIndex}", customisedMessage: "Not selected");
             }
         }
 
@@ -376,7 +376,7 @@ namespace WorkingHours.Views
             }
             catch (System.Exception ex)
             {
-                log.Error(memberName: nameof(FilterChanged_Click), userName: UserService.username, values: null, message: "", ex: ex);
+                log.Error(memberName: nameof(FilterChanged_Click), userName: UserService.username, values: null, customisedMessage: "", exception: ex);
             }
         }
     }

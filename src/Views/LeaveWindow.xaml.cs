@@ -34,7 +34,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.LeavesAllowEdit))
+                if (!UserService.Claims.Contains(UserClaimType.LeavesRegister))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

@@ -38,7 +38,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.ViewWorkPositions))
+                if (!UserService.Claims.Contains(UserClaimType.WorkPositionsRegister))
                 {
                     Close();
                     log.Warn("Window_Loaded", UserService.username, null, "Unauthorized");

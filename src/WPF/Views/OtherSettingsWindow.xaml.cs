@@ -28,7 +28,7 @@ namespace WorkingHours.Views
             try
             {
                 // Check for authorization
-                if (!UserService.Claims.Contains(UserClaimType.Settings_OtherSettings))
+                if (!UserService.Claims.Contains(UserClaimType.OtherSettings))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

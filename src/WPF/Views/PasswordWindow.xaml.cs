@@ -25,7 +25,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.Settings_Password))
+                if (!UserService.Claims.Contains(UserClaimType.PasswordSettings))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

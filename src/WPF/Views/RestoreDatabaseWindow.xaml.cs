@@ -23,7 +23,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.Settings_RestoreDatabase))
+                if (!UserService.Claims.Contains(UserClaimType.DatabaseSettings))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

@@ -29,7 +29,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.USE_CONTROLLERS))
+                if (!UserService.Claims.Contains(UserClaimType.EmployeesRegister))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

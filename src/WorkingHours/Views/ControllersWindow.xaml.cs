@@ -31,7 +31,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.EDIT_CONTROLLERS))
+                if (!UserService.Claims.Contains(UserClaimType.ControllersRegister))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

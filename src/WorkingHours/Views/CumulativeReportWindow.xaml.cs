@@ -53,7 +53,7 @@ namespace WorkingHours.Views
                 log.Info("CumulativeReportWindow", UserService.username);
             }catch(Exception e)
             {
-                log.Error("CumulativeReportWindow", UserService.username, e: e);
+                log.Error("CumulativeReportWindow", UserService.username, exception: e);
             }
         }
 
@@ -61,7 +61,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.Report))
+                if (!UserService.Claims.Contains(UserClaimType.CumulativeReport))
                 {
                     Close();
                     log.Warn("Window_Loaded", UserService.username, null, "Unauthorized");
@@ -72,7 +72,7 @@ namespace WorkingHours.Views
             }
             catch (Exception ex)
             {
-                log.Error("Window_Loaded", UserService.username, "Model:" + model.ToString(), e: ex);
+                log.Error("Window_Loaded", UserService.username, "Model:" + model.ToString(), exception: ex);
             }
         }
 
@@ -122,7 +122,7 @@ namespace WorkingHours.Views
             }
             catch(Exception ex)
             {
-                log.Error("Report_Load", UserService.username, "Model:" + model.ToString(), e: ex);
+                log.Error("Report_Load", UserService.username, "Model:" + model.ToString(), exception: ex);
             }
         }
 
@@ -137,7 +137,7 @@ namespace WorkingHours.Views
             }
             catch (Exception ex)
             {
-                log.Error("SetSubDataSource", UserService.username, "Model:" + model.ToString(), e: ex);
+                log.Error("SetSubDataSource", UserService.username, "Model:" + model.ToString(), exception: ex);
             }
         }
 
@@ -183,7 +183,7 @@ namespace WorkingHours.Views
             }
             catch(Exception ex)
             {
-                log.Error("ShowButton_Click", UserService.username, "Model:" + model.ToString(), e: ex);
+                log.Error("ShowButton_Click", UserService.username, "Model:" + model.ToString(), exception: ex);
             }
         }
 
@@ -215,7 +215,7 @@ namespace WorkingHours.Views
             }
             catch (Exception e)
             {
-                log.Error("GetItems", UserService.username, "Model:" + model.ToString(), e: e);
+                log.Error("GetItems", UserService.username, "Model:" + model.ToString(), exception: e);
                 throw e;
             }
         }
@@ -399,7 +399,7 @@ namespace WorkingHours.Views
             }
             catch (Exception e)
             {
-                log.Error("GetEmployeeData", UserService.username, String.Format("Employee id:{0};Employee name:{1};Employee personal number:{2}",employeeId, employeeFullname, personalNumber), e: e);
+                log.Error("GetEmployeeData", UserService.username, String.Format("Employee id:{0};Employee name:{1};Employee personal number:{2}",employeeId, employeeFullname, personalNumber), exception: e);
                 throw e;
             }
         }

@@ -65,7 +65,7 @@ namespace WorkingHours.Views
                 //If user is logged then check for permission
                 if (UserService.userId != 0)
                 {
-                    if (UserService.Claims.Contains(UserClaimType.Settings_ConfigureDatabase)==false)
+                    if (UserService.Claims.Contains(UserClaimType.DatabaseSettings)==false)
                     {
                         this.Close();
                         log.Warn("Window_Loaded", UserService.username, null, "Unauthorized");

@@ -48,7 +48,7 @@ namespace WorkingHours.Views
 		{
 			try
 			{
-				if (!UserService.Claims.Contains(UserClaimType.GeneralEvents))
+				if (!UserService.Claims.Contains(UserClaimType.Events))
 				{
 					Close();
 					log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

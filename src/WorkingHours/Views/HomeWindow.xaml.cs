@@ -119,27 +119,27 @@ namespace WorkingHours.Views
                     CumulativeButton.Visibility = UserService.Claims.Contains(UserClaimType.CumulativeReport) ? Visibility.Visible : Visibility.Collapsed;
                     DailyButton.Visibility = UserService.Claims.Contains(UserClaimType.DailyReport) ? Visibility.Visible : Visibility.Collapsed;
                     CurrentButton.Visibility = UserService.Claims.Contains(UserClaimType.CurrentReport) ? Visibility.Visible : Visibility.Collapsed;
-                    MonthlyButton.Visibility = UserService.Claims.Contains(UserClaimType.MonthReport) && AppLicenceService.hasMonthlyReport ? Visibility.Visible : Visibility.Collapsed;
+                    MonthlyButton.Visibility = UserService.Claims.Contains(UserClaimType.MonthlyReport) && AppLicenceService.hasMonthlyReport ? Visibility.Visible : Visibility.Collapsed;
                     ReportsButton.Visibility = GeneralButton.Visibility == Visibility.Visible || CumulativeButton.Visibility == Visibility.Visible || DailyButton.Visibility == Visibility.Visible || CurrentButton.Visibility == Visibility.Visible || MonthlyButton.Visibility == Visibility.Visible ? Visibility.Visible : Visibility.Collapsed;
 
                     EventsButton.Visibility = UserService.Claims.Contains(UserClaimType.Events) ? Visibility.Visible : Visibility.Collapsed;
 
-                    EmployeesButton.Visibility = UserService.Claims.Contains(UserClaimType.Employees) ? Visibility.Visible : Visibility.Collapsed;
-                    WorkPositionsButton.Visibility = UserService.Claims.Contains(UserClaimType.WorkPositions) ? Visibility.Visible : Visibility.Collapsed;
-                    BusinessUnitsButton.Visibility = UserService.Claims.Contains(UserClaimType.BusinessUnits) ? Visibility.Visible : Visibility.Collapsed;
-                    WorkingSchedulesButton.Visibility = UserService.Claims.Contains(UserClaimType.WorkingSchedules) ? Visibility.Visible : Visibility.Collapsed;
-                    LeavesButton.Visibility = UserService.Claims.Contains(UserClaimType.Leaves) ? Visibility.Visible : Visibility.Collapsed;
-                    HolidaysButton.Visibility = UserService.Claims.Contains(UserClaimType.Holidays) ? Visibility.Visible : Visibility.Collapsed;
-                    ControllersButton.Visibility = UserService.Claims.Contains(UserClaimType.Controllers) ? Visibility.Visible : Visibility.Collapsed;
-                    UsersButton.Visibility = UserService.Claims.Contains(UserClaimType.Users) ? Visibility.Visible : Visibility.Collapsed;
+                    EmployeesButton.Visibility = UserService.Claims.Contains(UserClaimType.EmployeesRegister) ? Visibility.Visible : Visibility.Collapsed;
+                    WorkPositionsButton.Visibility = UserService.Claims.Contains(UserClaimType.WorkPositionsRegister) ? Visibility.Visible : Visibility.Collapsed;
+                    BusinessUnitsButton.Visibility = UserService.Claims.Contains(UserClaimType.BusinessUnitsRegister) ? Visibility.Visible : Visibility.Collapsed;
+                    WorkingSchedulesButton.Visibility = UserService.Claims.Contains(UserClaimType.WorkingSchedulesRegister) ? Visibility.Visible : Visibility.Collapsed;
+                    LeavesButton.Visibility = UserService.Claims.Contains(UserClaimType.LeavesRegister) ? Visibility.Visible : Visibility.Collapsed;
+                    HolidaysButton.Visibility = UserService.Claims.Contains(UserClaimType.HolidaysRegister) ? Visibility.Visible : Visibility.Collapsed;
+                    ControllersButton.Visibility = UserService.Claims.Contains(UserClaimType.ControllersRegister) ? Visibility.Visible : Visibility.Collapsed;
+                    UsersButton.Visibility = UserService.Claims.Contains(UserClaimType.UsersRegister) ? Visibility.Visible : Visibility.Collapsed;
                     RegistersButton.Visibility = EmployeesButton.Visibility == Visibility.Visible || WorkPositionsButton.Visibility == Visibility.Visible || BusinessUnitsButton.Visibility == Visibility.Visible || WorkingSchedulesButton.Visibility == Visibility.Visible || LeavesButton.Visibility == Visibility.Visible || HolidaysButton.Visibility == Visibility.Visible || ControllersButton.Visibility == Visibility.Visible || UsersButton.Visibility == Visibility.Visible ? Visibility.Visible : Visibility.Collapsed;
 
-                    DatabaseButton.Visibility = UserService.Claims.Contains(UserClaimType.DatabaseAdjustments) ? Visibility.Visible : Visibility.Collapsed;
+                    DatabaseButton.Visibility = UserService.Claims.Contains(UserClaimType.DatabaseSettings) ? Visibility.Visible : Visibility.Collapsed;
                     LanguageButton.Visibility = UserService.Claims.Contains(UserClaimType.LanguageSettings) ? Visibility.Visible : Visibility.Collapsed;
                     ActivationButton.Visibility = UserService.Claims.Contains(UserClaimType.ActivationSettings) ? Visibility.Visible : Visibility.Collapsed;
                     PasswordButton.Visibility = UserService.Claims.Contains(UserClaimType.PasswordSettings) ? Visibility.Visible : Visibility.Collapsed;
                     OtherButton.Visibility = UserService.Claims.Contains(UserClaimType.OtherSettings) ? Visibility.Visible : Visibility.Collapsed;
-                    LogsButton.Visibility = UserService.Claims.Contains(UserClaimType.Logs) ? Visibility.Visible : Visibility.Collapsed;
+                    LogsButton.Visibility = UserService.Claims.Contains(UserClaimType.LogsSettings) ? Visibility.Visible : Visibility.Collapsed;
                     SettingsButton.Visibility = DatabaseButton.Visibility == Visibility.Visible || LanguageButton.Visibility == Visibility.Visible || ActivationButton.Visibility == Visibility.Visible || PasswordButton.Visibility == Visibility.Visible || OtherButton.Visibility == Visibility.Visible || LogsButton.Visibility == Visibility.Visible ? Visibility.Visible : Visibility.Collapsed;
 
 

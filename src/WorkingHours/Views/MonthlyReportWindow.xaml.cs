@@ -67,7 +67,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.MontlyReports)) 
+                if (!UserService.Claims.Contains(UserClaimType.MonthlyReport)) 
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

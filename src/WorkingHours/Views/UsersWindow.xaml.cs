@@ -30,7 +30,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(Services.UserClaimType.Users))
+                if (!UserService.Claims.Contains(Services.UserClaimType.UsersRegister))
                 {
                     this.Close();
 

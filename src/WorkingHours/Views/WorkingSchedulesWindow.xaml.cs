@@ -30,7 +30,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (UserService.Claims.Contains(UserClaimType.WorkingSchedulesViewAccess))
+                if (UserService.Claims.Contains(UserClaimType.WorkingSchedulesRegister))
                 {
                     workingSchedules.WorkingSchedules = new System.Collections.ObjectModel.ObservableCollection<WorkingScheduleItemViewModel>();
                     foreach(WorkingScheduleItemViewModel item in db.WorkingSchedules.Select(ws => new WorkingScheduleItemViewModel()

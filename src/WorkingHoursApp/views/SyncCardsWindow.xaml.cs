@@ -28,7 +28,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.SaveEmployee))
+                if (!UserService.Claims.Contains(UserClaimType.EmployeesRegister))
                 {
                     Close();
 
@@ -143,7 +143,7 @@ namespace WorkingHours.Views
                                     {
                                         if (employee.Card.Controllers.Any(c => c.Id == controller.Id))
                                         {
-                                            s.AddCommand(ControllerCommandType.SyncCard, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
+                                            s.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
                                         }
                                         else
                                         {
@@ -177,7 +177,7 @@ namespace WorkingHours.Views
                                     {
                                         if (employee.Card.Controllers.Any(c => c.Id == controller.Id))
                                         {
-                                            i.AddCommand(ControllerCommandType.SyncCard, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
+                                            i.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
                                         }
                                         else
                                         {
@@ -211,7 +211,7 @@ namespace WorkingHours.Views
                                     {
                                         if (employee.Card.Controllers.Any(c => c.Id == controller.Id))
                                         {
-                                            d.AddCommand(ControllerCommandType.SyncCard, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
+                                            d.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
                                         }
                                         else
                                         {

@@ -32,7 +32,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.WorkingScheduleRead))
+                if (!UserService.Claims.Contains(UserClaimType.WorkingSchedulesRegister))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, "Unauthorized");

@@ -33,7 +33,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!(UserService.Claims.Contains(UserClaimType.EditReadEvent)))
+                if (!(UserService.Claims.Contains(UserClaimType.Events)))
                 {
                     this.Close();
                     log.Warn("Window_Loaded", UserService.username, null, "Unauthorized");

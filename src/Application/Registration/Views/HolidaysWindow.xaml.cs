@@ -33,7 +33,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.WorkRegistrationManage))
+                if (!UserService.Claims.Contains(UserClaimType.HolidaysRegister))
                 {
                     Close();
                     log.Warn(nameof(Window_Loaded), UserService.username, null, LoggerResource.Unauthorized);

@@ -40,7 +40,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if (!UserService.Claims.Contains(UserClaimType.CanCreateManually))
+                if (!UserService.Claims.Contains(UserClaimType.Events))
                 {
                     Close();
 

@@ -33,7 +33,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                if(!UserService.Claims.Contains(UserClaimType.ControllerView))
+                if(!UserService.Claims.Contains(UserClaimType.ControllersRegister))
                 {
                     Close();
                     log.Warn("Window_Loaded", UserService.username, null, "Unauthorized");
