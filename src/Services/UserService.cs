@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace WorkingHours.Services
+{
+    public static class UserService
+    {
+        private static readonly byte[] salt = Encoding.UTF8.GetBytes("WorkingHours.UserService");
+
+        public static string username;
+        public static int userId;
+        public static UserLevel? level;
+        public static IEnumerable<UserClaimType> Claims = Enumerable.Empty<UserClaimType>();
+
+        public static byte[] GenerateSaltedHash(string password)
+        {
+            using (SHA256 algorithm = SHA256.Create())
+            {
+                return algorithm.ComputeHash(Encoding.UTF8.GetBytes(password).Concat(salt).ToArray());
+            }
+        }
+
+        public static bool CompareByteArrays(byte[] array1, byte[] array2)
+        {
+            return array1 != null && array2 != null && array1.SequenceEqual(array2);
+        }
+
+        public static string GetUserName()
+        {
+            return username;
+        }
+    }
+}
