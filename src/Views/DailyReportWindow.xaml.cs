@@ -50,7 +50,7 @@ namespace WorkingHours.Views
                     return;
                 }
 
-                var employees = db.Employees.Where(em => em.Employed).Select(em => new SelectListItem<int, string>(em.Id , em.Name + " " + em.Surname + ", " + em.PersonalNumber))
+                var employees = db.Employees.Where(em => em.Employed).AsEnumerable().Select(em => new SelectListItem<int, string>(em.Id , em.Name + " " + em.Surname + ", " + em.PersonalNumber))
                .OrderBy(em => em.FullNameAndPersonalNumber).ToList();
                 employees.Insert(0, new SelectListItem<int, string>(0, Reports.DailyReport_Filter_AllEmployees));
                 Employee_sl.ItemsSource = employees;

@@ -10,6 +10,7 @@ using WorkingHours.Models;
 using WorkingHours.Resources;
 using WorkingHours.Services;
 using WorkingHours.ViewModels;
+using Settings = WorkingHours.Models.Settings;
 
 namespace WorkingHours.Views
 {
