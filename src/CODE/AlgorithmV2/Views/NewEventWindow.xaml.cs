@@ -165,6 +165,7 @@ namespace WorkingHours.Views
                             model.EndMinute = workingDay.EndMinute;
 
                             model.Working = workingDay.Working;
+                            model.ScheduleType = schedule.Type;
 
                             model.OffsetEntrance = schedule.OffsetEntrance;
                             model.OffsetExit = schedule.OffsetExit;
