@@ -378,7 +378,7 @@ namespace WorkingHours.Views
                     }
                     if (model.Leaves)
                     {
-                        total += (context.LeaveDays.Where(l => l.Leave.EmployeeId == employeeId && DbFunctions.TruncateTime(l.Date) >= model.From && DbFunctions.TruncateTime(l.Date) <= model.To).Sum(l => l.TotalHours) ?? 0)*60;
+                        total += (context.LeaveDays.Where(l => l.Leave.EmployeeId == employeeId && DbFunctions.TruncateTime(l.Date) >= model.From && DbFunctions.TruncateTime(l.Date) <= model.To).Sum(l => (double?)l.TotalHours) ?? 0)*60;
                     }
                     CumulativeReportItemViewModel item = new CumulativeReportItemViewModel()
                     {

@@ -8,13 +8,11 @@ using WorkingHours.DAL;
 using WorkingHours.ViewModels;
 using WorkingHours.Models;
 using WorkingHours.Services;
-using WorkingHours.Repository;
 using System.Reflection.Emit;
 using System.Windows.Threading;
 using log4net.Core;
 using log4net;
 using LoggerService = WorkingHours.Services.LoggerService;
-using VacationRepository = WorkingHours.DAL.Repository.VacationRepository;
 
 namespace WorkingHours.Views
 {
