@@ -52,6 +52,7 @@ namespace WorkingHours.DAL
 
             // Claims belong to their user: removed from the user, they are deleted
             modelBuilder.Entity<UserClaim>().HasKey(uc => new { uc.UserId, uc.Id });
+            modelBuilder.Entity<User>().HasMany(u => u.Claims).WithRequired().HasForeignKey(uc => uc.UserId);
             modelBuilder.Entity<UserClaim>().Property(uc => uc.Id).HasDatabaseGeneratedOption(DatabaseGeneratedOption.Identity);
 
             modelBuilder.Entity<Settings>().HasKey(s => s.Name);
