@@ -1,0 +1,6 @@
+namespace WorkingHours.ViewModels
+{
+    public class CumulativeReportFiltersViewModel : ReportFiltersViewModel
+    {
+    }
+}
