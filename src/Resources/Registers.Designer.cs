@@ -51,6 +51,15 @@ namespace WorkingHours.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Please enter the name of the business unit.
+        /// </summary>
+        public static string BusinessUnit_Name_Error {
+            get {
+                return ResourceManager.GetString("BusinessUnit_Name_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to OK.
         /// </summary>
         public static string BusinessUnits_Modal_CantRemoveBusinessUnit_Btn {
@@ -137,6 +146,24 @@ namespace WorkingHours.Resources {
         public static string BusinessUnits_Title_EmployeesList {
             get {
                 return ResourceManager.GetString("BusinessUnits_Title_EmployeesList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter the DNS address.
+        /// </summary>
+        public static string Controller_DnsUrl_Error {
+            get {
+                return ResourceManager.GetString("Controller_DnsUrl_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter the IP address.
+        /// </summary>
+        public static string Controller_IpAddress_Error {
+            get {
+                return ResourceManager.GetString("Controller_IpAddress_Error", resourceCulture);
             }
         }
         
@@ -240,6 +267,42 @@ namespace WorkingHours.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Please enter the name of the controller.
+        /// </summary>
+        public static string Controller_Name_Error {
+            get {
+                return ResourceManager.GetString("Controller_Name_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter the node ID.
+        /// </summary>
+        public static string Controller_NodeId_Error {
+            get {
+                return ResourceManager.GetString("Controller_NodeId_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter the port.
+        /// </summary>
+        public static string Controller_Port_Error {
+            get {
+                return ResourceManager.GetString("Controller_Port_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter the serial port number.
+        /// </summary>
+        public static string Controller_SerialPort_Error {
+            get {
+                return ResourceManager.GetString("Controller_SerialPort_Error", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Add controller.
         /// </summary>
         public static string Controller_Title_Add {
@@ -254,6 +317,15 @@ namespace WorkingHours.Resources {
         public static string Controller_Title_Chnage {
             get {
                 return ResourceManager.GetString("Controller_Title_Chnage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please select the controller type.
+        /// </summary>
+        public static string Controller_Type_Error {
+            get {
+                return ResourceManager.GetString("Controller_Type_Error", resourceCulture);
             }
         }
         
@@ -713,6 +785,15 @@ namespace WorkingHours.Resources {
         public static string Users_Modal_RemoveUser_YesBtn {
             get {
                 return ResourceManager.GetString("Users_Modal_RemoveUser_YesBtn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter the name of the work position.
+        /// </summary>
+        public static string WorkPosition_Name_Error {
+            get {
+                return ResourceManager.GetString("WorkPosition_Name_Error", resourceCulture);
             }
         }
         
