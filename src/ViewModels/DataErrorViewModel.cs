@@ -26,5 +26,13 @@ namespace WorkingHours.ViewModels
         {
             return value == null || value is string text && string.IsNullOrWhiteSpace(text) ? error : null;
         }
+
+        /// <summary>
+        /// The error when the value is missing or outside 0 to the maximum, else null
+        /// </summary>
+        protected static string InRange(int? value, int maximum, string error)
+        {
+            return value >= 0 && value <= maximum ? null : error;
+        }
     }
 }

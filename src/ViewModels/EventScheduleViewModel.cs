@@ -76,17 +76,17 @@ namespace WorkingHours.ViewModels
             switch (propertyName)
             {
                 case nameof(Created):
-                    return Created > DateTime.Now ? Resources.Events.Event_DateTime_Error1 : null;
+                    return Created > DateTime.Now ? Resources.Events.Event_DateTime_Error2 : null;
                 case nameof(EventType):
                     return EventType == EventType.NotAssigned ? Resources.Events.Event_EventType_Error : null;
                 case nameof(StartHour):
-                    return hasWorkingTime ? Required(StartHour, Resources.Events.Event_StartHour_Error) : null;
+                    return hasWorkingTime ? InRange(StartHour, 23, Resources.Events.Event_StartHour_Error) : null;
                 case nameof(StartMinute):
-                    return hasWorkingTime ? Required(StartMinute, Resources.Events.Event_StartMinute_Error) : null;
+                    return hasWorkingTime ? InRange(StartMinute, 59, Resources.Events.Event_StartMinute_Error) : null;
                 case nameof(EndHour):
-                    return hasWorkingTime ? Required(EndHour, Resources.Events.Event_EndHour_Error) : null;
+                    return hasWorkingTime ? InRange(EndHour, 23, Resources.Events.Event_EndHour_Error) : null;
                 case nameof(EndMinute):
-                    return hasWorkingTime ? Required(EndMinute, Resources.Events.Event_EndMinute_Error) : null;
+                    return hasWorkingTime ? InRange(EndMinute, 59, Resources.Events.Event_EndMinute_Error) : null;
                 case nameof(TotalHours):
                     return ScheduleType == WorkingHourType.Flexible ? Required(TotalHours, Resources.Events.Event_TotalHours_Error) : null;
                 case nameof(OffsetEntrance):

@@ -75,10 +75,10 @@ namespace WorkingHours.Tests
 
         public static TheoryData<Action<ChangeEventViewModel>, string, string> EventRules => new TheoryData<Action<ChangeEventViewModel>, string, string>
         {
-            { m => m.Created = DateTime.Now.AddHours(1), nameof(ChangeEventViewModel.Created), Events.Event_DateTime_Error1 },
+            { m => m.Created = DateTime.Now.AddHours(1), nameof(ChangeEventViewModel.Created), Events.Event_DateTime_Error2 },
             { m => m.EventType = EventType.NotAssigned, nameof(ChangeEventViewModel.EventType), Events.Event_EventType_Error },
             { m => m.StartHour = null, nameof(ChangeEventViewModel.StartHour), Events.Event_StartHour_Error },
-            { m => m.StartMinute = null, nameof(ChangeEventViewModel.StartMinute), Events.Event_StartMinute_Error },
+            { m => m.StartMinute = 60, nameof(ChangeEventViewModel.StartMinute), Events.Event_StartMinute_Error },
             { m => m.EndHour = null, nameof(ChangeEventViewModel.EndHour), Events.Event_EndHour_Error },
             { m => m.EndMinute = null, nameof(ChangeEventViewModel.EndMinute), Events.Event_EndMinute_Error },
             { m => m.ScheduleType = WorkingHourType.Flexible, nameof(ChangeEventViewModel.TotalHours), Events.Event_TotalHours_Error },
