@@ -117,11 +117,10 @@ namespace WorkingHours.Tests
         [Fact]
         public void NewEventNeedsAnEmployee()
         {
-            var model = new NewEventViewModel { Created = DateTime.Now.AddDays(-1), EventType = EventType.RegularExit, ScheduleType = WorkingHourType.Flexible, TotalHours = 8 };
+            var model = new NewEventViewModel { EmployeeId = 1, Created = DateTime.Now.AddDays(-1), EventType = EventType.RegularExit, ScheduleType = WorkingHourType.Flexible, TotalHours = 8 };
 
-            AssertRuleBroken(model, m => m.EmployeeId = 0, nameof(NewEventViewModel.EmployeeId), Events.Event_Employee_Error);
-            model.EmployeeId = 1;
             Assert.True(model.IsValid);
+            AssertRuleBroken(model, m => m.EmployeeId = 0, nameof(NewEventViewModel.EmployeeId), Events.Event_Employee_Error);
         }
 
         [Theory]
