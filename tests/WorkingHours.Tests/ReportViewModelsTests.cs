@@ -29,7 +29,7 @@ namespace WorkingHours.Tests
         [Fact]
         public void DataGridEventsReportItem_ShowsTheCardAndTheFlagsAsText()
         {
-            var item = new DataGridEventsReportItemViewModel(new EventViewModel { Card1Part = 12, Card2Part = 345, Changed = true, Removed = true });
+            var item = new DataGridEventsReportItemViewModel(new EventViewModel { Type = Services.EventType.RegularEntrance, Card1Part = 12, Card2Part = 345, Changed = true, Removed = true });
 
             Assert.Equal("12:345", item.Card);
             Assert.Equal((R.DataGridEvents_Changed_Yes, R.DataGridEvents_Added_No, R.DataGridEvents_Removed_Yes), (item.Changed, item.Added, item.Removed));
