@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using WorkingHours.DAL;
+using WorkingHours.Models;
 
 namespace WorkingHours.Services
 {
@@ -25,6 +27,23 @@ namespace WorkingHours.Services
         public static bool CompareByteArrays(byte[] array1, byte[] array2)
         {
             return array1 != null && array2 != null && array1.SequenceEqual(array2);
+        }
+
+        public static PasswordCheckResult CheckPassword(string password)
+        {
+            if (string.IsNullOrEmpty(password))
+            {
+                return PasswordCheckResult.Empty;
+            }
+            using (WorkingHoursDBContext db = new WorkingHoursDBContext())
+            {
+                User user = db.Users.Find(userId);
+                if (user == null)
+                {
+                    return PasswordCheckResult.NotExist;
+                }
+                return CompareByteArrays(user.Password, GenerateSaltedHash(password)) ? PasswordCheckResult.Correct : PasswordCheckResult.Incorrect;
+            }
         }
 
         public static string GetUserName()
