@@ -60,6 +60,15 @@ namespace WorkingHours.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Leave do not exist in db.
+        /// </summary>
+        public static string LeaveNotExist {
+            get {
+                return ResourceManager.GetString("LeaveNotExist", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Not valid model.
         /// </summary>
         public static string NotValidModel {

@@ -375,11 +375,146 @@ namespace WorkingHours.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Add.
+        /// </summary>
+        public static string Leaves_Add_btn {
+            get {
+                return ResourceManager.GetString("Leaves_Add_btn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to All employees.
         /// </summary>
         public static string Leaves_AllEmployees {
             get {
                 return ResourceManager.GetString("Leaves_AllEmployees", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Employee.
+        /// </summary>
+        public static string Leaves_Employee {
+            get {
+                return ResourceManager.GetString("Leaves_Employee", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to From.
+        /// </summary>
+        public static string Leaves_From {
+            get {
+                return ResourceManager.GetString("Leaves_From", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Are you sure you want to remove the leave of: .
+        /// </summary>
+        public static string Leaves_Modal_RemoveLeave_Content {
+            get {
+                return ResourceManager.GetString("Leaves_Modal_RemoveLeave_Content", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No.
+        /// </summary>
+        public static string Leaves_Modal_RemoveLeave_NoBtn {
+            get {
+                return ResourceManager.GetString("Leaves_Modal_RemoveLeave_NoBtn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remove leave.
+        /// </summary>
+        public static string Leaves_Modal_RemoveLeave_Title {
+            get {
+                return ResourceManager.GetString("Leaves_Modal_RemoveLeave_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Yes.
+        /// </summary>
+        public static string Leaves_Modal_RemoveLeave_YesBtn {
+            get {
+                return ResourceManager.GetString("Leaves_Modal_RemoveLeave_YesBtn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Personal number.
+        /// </summary>
+        public static string Leaves_PersonalNumber {
+            get {
+                return ResourceManager.GetString("Leaves_PersonalNumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remove.
+        /// </summary>
+        public static string Leaves_Remove_btn {
+            get {
+                return ResourceManager.GetString("Leaves_Remove_btn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Leaves.
+        /// </summary>
+        public static string Leaves_Title {
+            get {
+                return ResourceManager.GetString("Leaves_Title", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to To.
+        /// </summary>
+        public static string Leaves_To {
+            get {
+                return ResourceManager.GetString("Leaves_To", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Days.
+        /// </summary>
+        public static string Leaves_TotalDays {
+            get {
+                return ResourceManager.GetString("Leaves_TotalDays", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hours.
+        /// </summary>
+        public static string Leaves_TotalHours {
+            get {
+                return ResourceManager.GetString("Leaves_TotalHours", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Working days.
+        /// </summary>
+        public static string Leaves_TotalWorkingDays {
+            get {
+                return ResourceManager.GetString("Leaves_TotalWorkingDays", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Type.
+        /// </summary>
+        public static string Leaves_Type {
+            get {
+                return ResourceManager.GetString("Leaves_Type", resourceCulture);
             }
         }
         

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using WorkingHours.Communications;
 using WorkingHours.DAL;
 using WorkingHours.Models;
-using WorkingHours.Properties;
 using WorkingHours.Services;
 using WorkingHours.ViewModels;
 

@@ -303,9 +303,9 @@ namespace WorkingHours.Views
                 dataGridEmployeesReportItemReportDataSource.Value = dataGridEmployeesReportItemReportDataSourceData;
 
                 DataGridReportWindow dataGridReportWindow = new DataGridReportWindow(
-                    reportPath: reportPath,
-                    dataGridReportReportDataSource: dataGridEmployeesReportHeaderReportDataSource,
-                    dataGridItemReportDataSource: dataGridEmployeesReportItemReportDataSource);
+                    reportResourceFullName: reportPath,
+                    reportHeadersDataSource: dataGridEmployeesReportHeaderReportDataSource,
+                    reportItemsDataSource: dataGridEmployeesReportItemReportDataSource);
 
                 log.Info(memberName: nameof(PrintButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: Before");
                 dataGridReportWindow.ShowDialog();

@@ -11,7 +11,6 @@ using WorkingHours.Services;
 using System.Collections.Generic;
 using WorkingHours.Resources;
 using System.Data.Entity;
-using WorkingHours.Helpers;
 
 namespace WorkingHours.Views
 {
