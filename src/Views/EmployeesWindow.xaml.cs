@@ -159,7 +159,7 @@ namespace WorkingHours.Views
                 else
                 {
                     log.Warn(memberName: nameof(AddButton_Click), userName: UserService.username, values: employeeWindow.DialogResult.HasValue ?
-                        employeeWindow.DialogResult.ToString() : null, message: "Dialog result not true");
+                        employeeWindow.DialogResult.ToString() : null, customisedMessage: "Dialog result not true");
                 }
             }
             catch (System.Exception ex)
