@@ -16,7 +16,7 @@ namespace WorkingHours.Views
         {
             if (value is bool isChecked && isChecked && parameter != null)
             {
-                return Enum.Parse(typeof(ControllerInterfaceType), parameter.ToString());
+                return Enum.Parse(targetType, parameter.ToString());
             }
 
             return Binding.DoNothing;
