@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using System.Linq;
 using System.Diagnostics.CodeAnalysis;
 using System.ComponentModel;
 using System.Windows;
