@@ -96,7 +96,7 @@ namespace WorkingHours
 
         private static void ConfigureLogger()
         {
-            PatternLayout layout = new PatternLayout("%date [%thread] %-5level %logger - %message%newline%exception");
+            PatternLayout layout = new PatternLayout("%date [%thread] %-5level %logger - %message%newline");
             layout.ActivateOptions();
 
             RollingFileAppender appender = new RollingFileAppender
@@ -215,10 +215,10 @@ namespace WorkingHours
             try
             {
                 loadingWindow.Close();
-                ShutdownMode = ShutdownMode.OnLastWindowClose;
 
                 if (!databaseReached)
                 {
+                    ShutdownMode = ShutdownMode.OnLastWindowClose;
                     new DatabaseWindow().Show();
                     log.Warn(nameof(DatabaseWorker_RunWorkerCompleted), UserService.username, null, "Database can not be reached");
                     return;
