@@ -159,7 +159,7 @@ namespace WorkingHours.Views
                 else
                 {
                     log.Warn(memberName: nameof(AddButton_Click), userName: UserService.username, values: employeeWindow.DialogResult.HasValue ?
-                        employeeWindow.DialogResult.ToString() : null, message: "Dialog result not true");
+                        employeeWindow.DialogResult.ToString() : null, customisedMessage: "Dialog result not true");
                 }
             }
             catch (System.Exception ex)
@@ -303,9 +303,9 @@ namespace WorkingHours.Views
                 dataGridEmployeesReportItemReportDataSource.Value = dataGridEmployeesReportItemReportDataSourceData;
 
                 DataGridReportWindow dataGridReportWindow = new DataGridReportWindow(
-                    reportPath: reportPath,
-                    dataGridReportReportDataSource: dataGridEmployeesReportHeaderReportDataSource,
-                    dataGridItemReportDataSource: dataGridEmployeesReportItemReportDataSource);
+                    reportResourceFullName: reportPath,
+                    reportHeadersDataSource: dataGridEmployeesReportHeaderReportDataSource,
+                    reportItemsDataSource: dataGridEmployeesReportItemReportDataSource);
 
                 log.Info(memberName: nameof(PrintButton_Click), userName: UserService.username, values: null, customisedMessage: "Success: Before");
                 dataGridReportWindow.ShowDialog();
