@@ -165,7 +165,6 @@ namespace WorkingHours.Views
                             model.EndMinute = workingDay.EndMinute;
 
                             model.Working = workingDay.Working;
-                            model.ScheduleType = schedule.Type;
 
                             model.OffsetEntrance = schedule.OffsetEntrance;
                             model.OffsetExit = schedule.OffsetExit;
