@@ -337,7 +337,7 @@ namespace WorkingHours
                         break;
                 }
 
-                controllers.Controllers.Add(new ControllerItemViewModel
+                ControllerItemViewModel item = new ControllerItemViewModel
                 {
                     Id = controller.Id,
                     Name = controller.Name,
@@ -348,7 +348,10 @@ namespace WorkingHours
                     IpAddressAndPort = $"{controller.IpAddress}:{controller.IpPort}",
                     DnsUrlAndPort = $"{controller.DnsUrl}:{controller.DnsPort}",
                     Active = controller.Active,
-                });
+                    CommunicationActivity = current.CommunicationActivity,
+                };
+                current.PropertyChanged += (sender, e) => item.CommunicationActivity = current.CommunicationActivity;
+                controllers.Controllers.Add(item);
 
                 log.Info(nameof(AddController), UserService.username, "Controller:" + current, "Success");
             }

@@ -69,6 +69,11 @@ namespace WorkingHours.Communications
         {
             try
             {
+                if (Controllers.Count == 0)
+                {
+                    return;
+                }
+
                 IPHostEntry ipHostInfo = Dns.GetHostEntry(DnsUrl);
                 ipAddress = ipHostInfo.AddressList[0];
                 IPEndPoint remoteEP = new IPEndPoint(ipAddress, DnsPort);

@@ -12,6 +12,7 @@ namespace WorkingHours.ViewModels
         private string ipAddressAndPort;
         private string dnsUrlAndPort;
         private bool active;
+        private ControllerCommunicationActivity communicationActivity;
 
         public int Id { get; set; }
 
@@ -30,5 +31,7 @@ namespace WorkingHours.ViewModels
         public string DnsUrlAndPort { get => dnsUrlAndPort; set => Set(ref dnsUrlAndPort, value); }
 
         public bool Active { get => active; set => Set(ref active, value); }
+
+        public ControllerCommunicationActivity CommunicationActivity { get => communicationActivity; set => Set(ref communicationActivity, value); }
     }
 }

@@ -6,6 +6,8 @@ namespace WorkingHours.ViewModels
 {
     public class ControllerViewModel : DataErrorViewModel
     {
+        private ControllerInterfaceType interfaceType;
+
         public string Name { get; set; }
 
         public IEnumerable<ControllerType> Types { get; set; }
@@ -14,7 +16,7 @@ namespace WorkingHours.ViewModels
 
         public byte? NodeId { get; set; }
 
-        public ControllerInterfaceType InterfaceType { get; set; }
+        public ControllerInterfaceType InterfaceType { get => interfaceType; set => Set(ref interfaceType, value); }
 
         public int? SerialPort { get; set; }
 

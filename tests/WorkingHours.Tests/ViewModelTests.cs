@@ -107,6 +107,18 @@ namespace WorkingHours.Tests
             AssertRuleBroken(ValidController(), breakRule, property, error);
         }
 
+        [Fact]
+        public void ControllerInterfaceChoiceNotifiesTheFormPanels()
+        {
+            var model = ValidController();
+            var changed = new List<string>();
+            model.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            model.InterfaceType = ControllerInterfaceType.DNS;
+
+            Assert.Equal(new[] { nameof(ControllerViewModel.InterfaceType) }, changed);
+        }
+
         [Theory]
         [MemberData(nameof(EventRules))]
         public void ChangedEventBreakingARuleOfItsScheduleShowsItsError(Action<ChangeEventViewModel> breakRule, string property, string error)

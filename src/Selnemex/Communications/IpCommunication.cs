@@ -69,6 +69,11 @@ namespace WorkingHours.Communications
 		{
 			try
 			{
+				if (Controllers.Count == 0)
+				{
+					return;
+				}
+
 				var endPoint = new IPEndPoint(IpAddress, IpPort);
 
 				socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
