@@ -22,6 +22,7 @@ namespace WorkingHours.Views
         private DAL.WorkingHoursDBContext db = new DAL.WorkingHoursDBContext();
         private bool isReportLoaded;
         private ReportDataSource reportItemsDataSource = new ReportDataSource();
+        private ReportDataSource reportHeaderDataSource;
 
         public DailyReportWindow()
         {
@@ -76,6 +77,7 @@ namespace WorkingHours.Views
         {
             try
             {
+                ((List<DailyReportHeaderViewModel>)reportHeaderDataSource.Value)[0].Date = (Date_dp.SelectedDate ?? DateTime.Today).ToLongDateString();
                 reportItemsDataSource.Value = GetItems(Date_dp.SelectedDate ?? DateTime.Today, Working_cb.IsChecked ?? false, NotWorking_cb.IsChecked ?? false, (int)Employee_sl.SelectedValue, (int)BusinessUnit_sl.SelectedValue);
                 Report_rv.RefreshReport();
                 log.Info(nameof(ShowButton_Click), UserService.username, $"Date:{Date_dp.SelectedDate ?? DateTime.Today};Working:{Working_cb.IsChecked ?? false};NotWorking:{NotWorking_cb.IsChecked ?? false};EmployeeId:{Employee_sl.SelectedValue};BusinessUnitId:{BusinessUnit_sl.SelectedValue}", customisedMessage: "Success");
@@ -93,7 +95,7 @@ namespace WorkingHours.Views
             {
                 if (!isReportLoaded)
                 {
-                    ReportDataSource reportHeaderDataSource = new ReportDataSource
+                    reportHeaderDataSource = new ReportDataSource
                     {
                         Name = "DailyReportDataset",
                         Value = new List<DailyReportHeaderViewModel>() {
@@ -260,7 +262,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                bool result = employee.Events.Any(ev => ev.Created.Date == selectedDate.Date && ev.Type == EventType.RegularEntrance);
+                bool result = employee.Events.Any(ev => !ev.Removed && ev.Created.Date == selectedDate.Date && ev.Type == EventType.RegularEntrance);
                 log.Debug(nameof(CheckDatePresence), UserService.username, $"EmployeeId:{employee.Id};EmployeeData:{employee.FullNameAndPersonalNumber};Date:{selectedDate}", customisedMessage: "Success");
                 return result;
             }

@@ -176,12 +176,12 @@ namespace WorkingHours.Views
                         {
                             if (!model.OnlyHolidays)
                             {
-                                result = db.Employees.Where(em => em.Events.Any(ev => !ev.Removed && ev.EmployeeId == em.Id && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < model.To));
+                                result = result.Where(em => em.Events.Any(ev => !ev.Removed && ev.EmployeeId == em.Id && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < DbFunctions.AddDays(model.To, 1)));
                             }
                             else
                             {
-                                result = db.Employees
-                                    .Where(em => em.Events.Any(ev => !ev.Removed && ev.EmployeeId == em.Id && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < model.To
+                                result = result
+                                    .Where(em => em.Events.Any(ev => !ev.Removed && ev.EmployeeId == em.Id && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < DbFunctions.AddDays(model.To, 1)
                                     && db.Holidays.Any(h => DbFunctions.TruncateTime(h.Date) == DbFunctions.TruncateTime(ev.Created))));
                             }
                         }
@@ -372,11 +372,11 @@ namespace WorkingHours.Views
                     List<Event> entrances;
                     if (!model.OnlyHolidays)
                     {
-                        entrances = db.Events.Include(ev => ev.WorkingSchedule).Where(ev => !ev.Removed && ev.EmployeeId == employeeId && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < model.To).OrderBy(ev => ev.Created).ToList();
+                        entrances = db.Events.Include(ev => ev.WorkingSchedule).Where(ev => !ev.Removed && ev.EmployeeId == employeeId && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < DbFunctions.AddDays(model.To, 1)).OrderBy(ev => ev.Created).ToList();
                     }
                     else
                     {
-                        entrances = db.Events.Include(ev => ev.WorkingSchedule).Where(ev => !ev.Removed && ev.EmployeeId == employeeId && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < model.To && db.Holidays.Any(h => DbFunctions.TruncateTime(h.Date) == DbFunctions.TruncateTime(ev.Created))).OrderBy(ev => ev.Created).ToList();
+                        entrances = db.Events.Include(ev => ev.WorkingSchedule).Where(ev => !ev.Removed && ev.EmployeeId == employeeId && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < DbFunctions.AddDays(model.To, 1) && db.Holidays.Any(h => DbFunctions.TruncateTime(h.Date) == DbFunctions.TruncateTime(ev.Created))).OrderBy(ev => ev.Created).ToList();
                     }
                     #endregion
                     #region Generate leave days

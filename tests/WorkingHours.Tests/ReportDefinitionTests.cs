@@ -25,8 +25,9 @@ namespace WorkingHours.Tests
         }
 
         /// <summary>
-        /// Datasets by the names the windows add, the leading parameters the SubreportProcessing handlers read,
-        /// the subreports by the names the handlers switch on, each passed the parameters it declares.
+        /// Datasets by the names the windows add, the leading parameters the SubreportProcessing handlers read
+        /// and the employee's id, every parameter with a prompt, the subreports by the names the handlers switch on,
+        /// each passed the parameters it declares, EmployeeId the employee's id.
         /// </summary>
         [Theory]
         [InlineData("DailyReport", "DailyReportDataset,DailyReportItemDataset", "", "")]
@@ -35,9 +36,9 @@ namespace WorkingHours.Tests
         [InlineData("CumulativeSubreport", "CumulativeSubreportItemDataset", "", "")]
         [InlineData("GeneralReport", "GeneralReportDataset,GeneralReportItemDataset", "", "GeneralSubreport")]
         [InlineData("GeneralSubreport", "GeneralSubreportDataset,GeneralSubreportItemDataset", "EmployeeId", "BreakSubreport,OfficialLeaveSubreport,PrivateLeaveSubreport")]
-        [InlineData("BreakSubreport", "BreakSubreportDataset,BreakSubreportItemDataset", "Index", "")]
-        [InlineData("OfficialLeaveSubreport", "OfficialLeaveSubreportDataset,OfficialLeaveSubreportItemDataset", "Index", "")]
-        [InlineData("PrivateLeaveSubreport", "PrivateLeaveSubreportDataset,PrivateLeaveSubreportItemDataset", "Index", "")]
+        [InlineData("BreakSubreport", "BreakSubreportDataset,BreakSubreportItemDataset", "Index,EmployeeId", "")]
+        [InlineData("OfficialLeaveSubreport", "OfficialLeaveSubreportDataset,OfficialLeaveSubreportItemDataset", "Index,EmployeeId", "")]
+        [InlineData("PrivateLeaveSubreport", "PrivateLeaveSubreportDataset,PrivateLeaveSubreportItemDataset", "Index,EmployeeId", "")]
         [InlineData("MonthlyReport", "MonthlyReportDataset,MonthlyReportItemDataset", "", "MonthlySubreport")]
         [InlineData("MonthlySubreport", "MonthlySubreportDataset,MonthlySubreportItemDataset", "From,To", "MonthlyEmployeeSubreport")]
         [InlineData("MonthlyEmployeeSubreport", "MonthlyEmployeeSubreportDataset", "EmployeeId,From,To", "")]
@@ -50,10 +51,12 @@ namespace WorkingHours.Tests
 
             Assert.Equal(dataSets.Split(','), Names(report, "DataSet"));
             Assert.Equal(expectedParameters, Names(report, "ReportParameter").Take(expectedParameters.Length));
+            Assert.All(report.Descendants(rdl + "ReportParameter"), p => Assert.NotNull(p.Element(rdl + "Prompt")));
             Assert.Equal(subreports, string.Join(",", report.Descendants(rdl + "ReportName").Select(e => e.Value)));
             foreach (XElement subreport in report.Descendants(rdl + "Subreport"))
             {
                 Assert.Equal(Names(Load(subreport.Element(rdl + "ReportName").Value), "ReportParameter"), Names(subreport, "Parameter"));
+                Assert.All(subreport.Descendants(rdl + "Parameter").Where(p => (string)p.Attribute("Name") == "EmployeeId"), p => Assert.EndsWith("!EmployeeId.Value", p.Element(rdl + "Value").Value));
             }
         }
     }

@@ -234,7 +234,7 @@ namespace WorkingHours.Views
                     double breakTime = 0.0;
                     double officialTime = 0.0;
                     double privateTime = 0.0;
-                    foreach (var entrance in context.Events.Include(ev => ev.WorkingSchedule).Where(ev => !ev.Removed && ev.EmployeeId == employeeId && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < model.To).OrderBy(ev => ev.Created).ToList())
+                    foreach (var entrance in context.Events.Include(ev => ev.WorkingSchedule).Where(ev => !ev.Removed && ev.EmployeeId == employeeId && ev.Type == EventType.RegularEntrance && ev.Created > model.From && ev.Created < DbFunctions.AddDays(model.To, 1)).OrderBy(ev => ev.Created).ToList())
                     {
                         Event exit;
                         var nextEntrance = context.Events.Where(ev => !ev.Removed && ev.EmployeeId == employeeId && ev.Type == EventType.RegularEntrance && ev.Created > entrance.Created && ev.Id != entrance.Id).OrderBy(ev => ev.Created).FirstOrDefault();

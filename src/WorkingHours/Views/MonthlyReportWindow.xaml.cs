@@ -468,7 +468,7 @@ namespace WorkingHours.Views
                                             Event? nextEnt = entrances.FirstOrDefault();
                                             if (nextEnt == null || ex.Created <= nextEnt.Created)
                                             {
-                                                exits.Remove(currentExit);
+                                                exits.Remove(ex);
                                             }
                                         }
                                         total = total.Add(CalculateTotal(currentEntrance, currentExit, employeeId));

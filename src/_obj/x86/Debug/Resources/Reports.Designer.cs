@@ -255,6 +255,12 @@ namespace WorkingHours.Resources {
             }
         }
         
+        public static string CurrentReport_Filter_ExportToCSV {
+            get {
+                return ResourceManager.GetString("CurrentReport_Filter_ExportToCSV", resourceCulture);
+            }
+        }
+        
         public static string CurrentReport_Filter_Present {
             get {
                 return ResourceManager.GetString("CurrentReport_Filter_Present", resourceCulture);
@@ -342,6 +348,18 @@ namespace WorkingHours.Resources {
         public static string DailyReport_Filter_Employee {
             get {
                 return ResourceManager.GetString("DailyReport_Filter_Employee", resourceCulture);
+            }
+        }
+        
+        public static string DailyReport_Filter_ExportToCSV {
+            get {
+                return ResourceManager.GetString("DailyReport_Filter_ExportToCSV", resourceCulture);
+            }
+        }
+        
+        public static string DailyReport_Filter_ExportToCSVwithDate {
+            get {
+                return ResourceManager.GetString("DailyReport_Filter_ExportToCSVwithDate", resourceCulture);
             }
         }
         
