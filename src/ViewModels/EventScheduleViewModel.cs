@@ -72,6 +72,7 @@ namespace WorkingHours.ViewModels
         protected override string Validate(string propertyName)
         {
             bool hasWorkingTime = Working && ScheduleType != WorkingHourType.Flexible;
+            bool hasBreakTime = ScheduleType != WorkingHourType.Flexible;
 
             switch (propertyName)
             {
@@ -88,9 +89,19 @@ namespace WorkingHours.ViewModels
                 case nameof(EndMinute):
                     return hasWorkingTime ? InRange(EndMinute, 59, Resources.Events.Event_EndMinute_Error) : null;
                 case nameof(TotalHours):
-                    return ScheduleType == WorkingHourType.Flexible ? Required(TotalHours, Resources.Events.Event_TotalHours_Error) : null;
+                    return ScheduleType != WorkingHourType.Fixed ? Required(TotalHours, Resources.Events.Event_TotalHours_Error) : null;
                 case nameof(OffsetEntrance):
-                    return UseOffsetEntrance ? Required(OffsetEntrance, Resources.Events.Event_OffsetEntrance_Error) : null;
+                    return UseOffsetEntrance || ScheduleType == WorkingHourType.Fixed ? Required(OffsetEntrance, Resources.Events.Event_OffsetEntrance_Error) : null;
+                case nameof(OffsetExit):
+                    return ScheduleType == WorkingHourType.Fixed ? Required(OffsetExit, Resources.Events.Event_OffsetExit_Error) : null;
+                case nameof(BreakStartHour):
+                    return hasBreakTime ? InRange(BreakStartHour, 23, Resources.Events.Event_BreakStartHour_Error) : null;
+                case nameof(BreakStartMinute):
+                    return hasBreakTime ? InRange(BreakStartMinute, 59, Resources.Events.Event_BreakStartMinute_Error) : null;
+                case nameof(BreakEndHour):
+                    return hasBreakTime ? InRange(BreakEndHour, 23, Resources.Events.Event_BreakEndHour_Error) : null;
+                case nameof(BreakEndMinute):
+                    return hasBreakTime ? InRange(BreakEndMinute, 59, Resources.Events.Event_BreakEndMinute_Error) : null;
                 default:
                     return null;
             }

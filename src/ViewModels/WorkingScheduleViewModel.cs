@@ -50,14 +50,17 @@ namespace WorkingHours.ViewModels
         public WorkingDayViewModel Sunday { get; set; }
 
         /// <summary>
-        /// Named; working days with their start and end unless the schedule is flexible, which needs its total hours;
-        /// the entrance offset when it is used
+        /// Named; working days with their start and end, and the break, unless the schedule is flexible, which needs its total hours;
+        /// the total hours of a partly flexible schedule; the entrance and exit offsets of a fixed one; the entrance offset when it is used
         /// </summary>
         public bool IsValid => !string.IsNullOrWhiteSpace(Name)
             && (Type == WorkingHourType.Flexible
                 ? TotalHours.HasValue
                 : new[] { Monday, Tuesday, Wednesday, Thursday, Friday, Saturday, Sunday }
-                    .All(d => !d.Working || d.StartHour.HasValue && d.StartMinute.HasValue && d.EndHour.HasValue && d.EndMinute.HasValue))
+                    .All(d => !d.Working || d.StartHour.HasValue && d.StartMinute.HasValue && d.EndHour.HasValue && d.EndMinute.HasValue)
+                    && BreakStartHour.HasValue && BreakStartMinute.HasValue && BreakEndHour.HasValue && BreakEndMinute.HasValue)
+            && (Type != WorkingHourType.PartlyFlexible || TotalHours.HasValue)
+            && (Type != WorkingHourType.Fixed || OffsetEntrance.HasValue && OffsetExit.HasValue)
             && (!UseOffsetEntrance || OffsetEntrance.HasValue);
     }
 }

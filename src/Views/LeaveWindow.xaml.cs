@@ -120,23 +120,24 @@ namespace WorkingHours.Views
                     }
                     else
                     {
+                        var daySchedule = schedule;
                         isWorkingDay = IsWorkingDay(schedule, date);
 
                         if (!isWorkingDay)
                         {
                             if (employee.WorkingSchedule2 != null && IsWorkingDay(employee.WorkingSchedule2, date))
                             {
-                                schedule = employee.WorkingSchedule2;
+                                daySchedule = employee.WorkingSchedule2;
                                 isWorkingDay = true;
                             }
                             else if (employee.WorkingSchedule3 != null && IsWorkingDay(employee.WorkingSchedule3, date))
                             {
-                                schedule = employee.WorkingSchedule3;
+                                daySchedule = employee.WorkingSchedule3;
                                 isWorkingDay = true;
                             }
                         }
 
-                        leaveDays.Add(new LeaveDay { Date = date, TotalHours = isWorkingDay ? CalculateTotalHours(schedule, date) : 0, Type = model.Type, DayType = isWorkingDay ? LeaveDayType.Working : LeaveDayType.NonWorking });
+                        leaveDays.Add(new LeaveDay { Date = date, TotalHours = isWorkingDay ? CalculateTotalHours(daySchedule, date) : 0, Type = model.Type, DayType = isWorkingDay ? LeaveDayType.Working : LeaveDayType.NonWorking });
                     }
                 }
 

@@ -42,7 +42,13 @@ namespace WorkingHours.Tests
             StartHour = 8,
             StartMinute = 0,
             EndHour = 16,
-            EndMinute = 0
+            EndMinute = 0,
+            OffsetEntrance = 5,
+            OffsetExit = 5,
+            BreakStartHour = 12,
+            BreakStartMinute = 0,
+            BreakEndHour = 12,
+            BreakEndMinute = 30
         };
 
         public static TheoryData<Action<EmployeeViewModel>, string, string> EmployeeRules => new TheoryData<Action<EmployeeViewModel>, string, string>
@@ -82,7 +88,31 @@ namespace WorkingHours.Tests
             { m => m.EndHour = null, nameof(ChangeEventViewModel.EndHour), Events.Event_EndHour_Error },
             { m => m.EndMinute = null, nameof(ChangeEventViewModel.EndMinute), Events.Event_EndMinute_Error },
             { m => m.ScheduleType = WorkingHourType.Flexible, nameof(ChangeEventViewModel.TotalHours), Events.Event_TotalHours_Error },
-            { m => m.UseOffsetEntrance = true, nameof(ChangeEventViewModel.OffsetEntrance), Events.Event_OffsetEntrance_Error }
+            { m => m.ScheduleType = WorkingHourType.PartlyFlexible, nameof(ChangeEventViewModel.TotalHours), Events.Event_TotalHours_Error },
+            { m => m.OffsetEntrance = null, nameof(ChangeEventViewModel.OffsetEntrance), Events.Event_OffsetEntrance_Error },
+            { m => { m.ScheduleType = WorkingHourType.PartlyFlexible; m.OffsetEntrance = null; m.UseOffsetEntrance = true; }, nameof(ChangeEventViewModel.OffsetEntrance), Events.Event_OffsetEntrance_Error },
+            { m => m.OffsetExit = null, nameof(ChangeEventViewModel.OffsetExit), Events.Event_OffsetExit_Error },
+            { m => m.BreakStartHour = null, nameof(ChangeEventViewModel.BreakStartHour), Events.Event_BreakStartHour_Error },
+            { m => m.BreakStartMinute = 60, nameof(ChangeEventViewModel.BreakStartMinute), Events.Event_BreakStartMinute_Error },
+            { m => m.BreakEndHour = 24, nameof(ChangeEventViewModel.BreakEndHour), Events.Event_BreakEndHour_Error },
+            { m => m.BreakEndMinute = null, nameof(ChangeEventViewModel.BreakEndMinute), Events.Event_BreakEndMinute_Error }
+        };
+
+        public static TheoryData<WorkingHourType, Action<WorkingScheduleViewModel>, bool> ScheduleRules => new TheoryData<WorkingHourType, Action<WorkingScheduleViewModel>, bool>
+        {
+            { WorkingHourType.Fixed, m => m.Name = " ", false },
+            { WorkingHourType.Fixed, m => m.Monday = new WorkingDayViewModel { Working = true }, false },
+            { WorkingHourType.Flexible, m => m.Monday = new WorkingDayViewModel { Working = true }, true },
+            { WorkingHourType.Fixed, m => m.BreakStartHour = null, false },
+            { WorkingHourType.PartlyFlexible, m => m.BreakEndMinute = null, false },
+            { WorkingHourType.Flexible, m => m.BreakStartHour = null, true },
+            { WorkingHourType.Fixed, m => m.TotalHours = null, true },
+            { WorkingHourType.PartlyFlexible, m => m.TotalHours = null, false },
+            { WorkingHourType.Flexible, m => m.TotalHours = null, false },
+            { WorkingHourType.Fixed, m => m.OffsetEntrance = null, false },
+            { WorkingHourType.Fixed, m => m.OffsetExit = null, false },
+            { WorkingHourType.PartlyFlexible, m => { m.OffsetEntrance = null; m.OffsetExit = null; }, true },
+            { WorkingHourType.PartlyFlexible, m => { m.OffsetEntrance = null; m.UseOffsetEntrance = true; }, false }
         };
 
         [Fact]
@@ -160,22 +190,22 @@ namespace WorkingHours.Tests
         }
 
         [Theory]
-        [InlineData("Morning", WorkingHourType.Fixed, null, false, false, true)]
-        [InlineData("", WorkingHourType.Fixed, null, false, false, false)]
-        [InlineData("Morning", WorkingHourType.Fixed, null, false, true, false)]
-        [InlineData("Morning", WorkingHourType.Flexible, null, false, true, false)]
-        [InlineData("Morning", WorkingHourType.Flexible, 8, false, true, true)]
-        [InlineData("Morning", WorkingHourType.Fixed, null, true, false, false)]
-        public void WorkingScheduleNeedsTheTimesOfItsWorkingDaysOrItsTotalHours(string name, WorkingHourType type, int? totalHours, bool useOffsetEntrance, bool mondayWithoutTimes, bool valid)
+        [MemberData(nameof(ScheduleRules))]
+        public void WorkingScheduleNeedsTheValuesReadForItsType(WorkingHourType type, Action<WorkingScheduleViewModel> removeValue, bool valid)
         {
             var day = new WorkingDayViewModel { Working = true, StartHour = 8, StartMinute = 0, EndHour = 16, EndMinute = 0 };
             var model = new WorkingScheduleViewModel
             {
-                Name = name,
+                Name = "Morning",
                 Type = type,
-                TotalHours = totalHours,
-                UseOffsetEntrance = useOffsetEntrance,
-                Monday = mondayWithoutTimes ? new WorkingDayViewModel { Working = true } : day,
+                TotalHours = 8,
+                OffsetEntrance = 5,
+                OffsetExit = 5,
+                BreakStartHour = 12,
+                BreakStartMinute = 0,
+                BreakEndHour = 12,
+                BreakEndMinute = 30,
+                Monday = day,
                 Tuesday = day,
                 Wednesday = day,
                 Thursday = day,
@@ -183,6 +213,8 @@ namespace WorkingHours.Tests
                 Saturday = new WorkingDayViewModel { Working = false },
                 Sunday = new WorkingDayViewModel { Working = false }
             };
+
+            removeValue(model);
 
             Assert.Equal(valid, model.IsValid);
         }
