@@ -116,7 +116,7 @@ namespace WorkingHours.Views
                     })
                     .ToList();
 
-                    int ControllerPosition = EmployeeViewModel.NextControllerPosition(EmployeeControllerViewModels.Max(c => c.Type.GetAttribute<ControllerMaxPositionAttribute>().MaxPosition), 0);
+                    int ControllerPosition = EmployeeViewModel.NextControllerPosition(EmployeeControllerViewModels.Select(c => c.Type.GetAttribute<ControllerMaxPositionAttribute>().MaxPosition).DefaultIfEmpty(int.MaxValue).Max(), 0);
 
                     if (ControllerPosition == -1)
                     {
@@ -194,7 +194,7 @@ namespace WorkingHours.Views
                     }
                     else
                     {
-                        MaxControllerPosition = model.Controllers.Max(c => c.Type.GetAttribute<ControllerMaxPositionAttribute>().MaxPosition);
+                        MaxControllerPosition = model.Controllers.Select(c => c.Type.GetAttribute<ControllerMaxPositionAttribute>().MaxPosition).DefaultIfEmpty(int.MaxValue).Max();
                     }
                     if (model.CurrentControllerPosition > MaxControllerPosition)
                     {
@@ -348,7 +348,7 @@ namespace WorkingHours.Views
                             return;
                         }
 
-                        if (model.Employed)
+                        if (model.Employed && model.UseCard)
                         {
                             if (db.Employees.Any(em => em.Card.FirstPart == model.Card1Part && em.Card.SecondPart == model.Card2Part))
                             {

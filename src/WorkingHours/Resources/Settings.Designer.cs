@@ -422,6 +422,15 @@ namespace WorkingHours.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Connection string.
+        /// </summary>
+        public static string Database_ConnectionString_btn {
+            get {
+                return ResourceManager.GetString("Database_ConnectionString_btn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Database.
         /// </summary>
         public static string Database_DatabaseName {

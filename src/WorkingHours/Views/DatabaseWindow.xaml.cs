@@ -159,6 +159,43 @@ namespace WorkingHours.Views
             }
         }
 
+        private void ConnectionStringButton_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                //If user is logged then check for password entered
+                if (UserService.userId != 0 && UserService.CheckPassword(Password_pb.Password) != PasswordCheckResult.Correct)
+                {
+                    Validation_lb.Content = Settings.Database_YourPassword_Error;
+                    Validation_lb.Visibility = Visibility.Visible;
+                    log.Warn("ConnectionStringButton_Click", UserService.username, null, "Wrong password entered");
+                    return;
+                }
+
+                SqlConnectionStringWindow sqlConnectionStringWindow = new SqlConnectionStringWindow() { connection = AppSettings.sql };
+                if (sqlConnectionStringWindow.ShowDialog() != true)
+                {
+                    log.Info("ConnectionStringButton_Click", UserService.username, null, "Canceled");
+                    return;
+                }
+
+                //Overriding sql.txt file
+                File.WriteAllText(AppSettings.sqlFilePath, sqlConnectionStringWindow.connection);
+
+                //Closing dialog window
+                if (ComponentDispatcher.IsThreadModal == true)
+                {
+                    this.DialogResult = true;
+                }
+                log.Info("ConnectionStringButton_Click", UserService.username, "Connection string:" + HidePassword(sqlConnectionStringWindow.connection), "Success");
+                this.Close();
+            }
+            catch (Exception ex)
+            {
+                log.Error("ConnectionStringButton_Click", UserService.username, "Connection string:" + HidePassword(AppSettings.sql), "", ex);
+            }
+        }
+
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             log.Info("CancelButton_Click", UserService.username, null, "Success");

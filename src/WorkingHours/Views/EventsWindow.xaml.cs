@@ -416,6 +416,7 @@ namespace WorkingHours.Views
 					Card2Part = ev.Card2Part,
 					Controller = ev.Controller,
 					Type = ev.Type,
+					Authentication = ev.Authentication,
 					Changed = ev.Changed,
 					Added = ev.Added,
 					Removed = ev.Removed

@@ -130,7 +130,7 @@ namespace WorkingHours.Views
                         {
                             WorkingDay workingDay;
 
-                            switch (DateTime.Now.DayOfWeek)
+                            switch (model.Created.DayOfWeek)
                             {
                                 default:
                                     Close();
