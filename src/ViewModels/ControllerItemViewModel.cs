@@ -12,7 +12,7 @@ namespace WorkingHours.ViewModels
         private string ipAddressAndPort;
         private string dnsUrlAndPort;
         private bool active;
-        private ControllerCommunicationActivity communicationActivity;
+        private ControllerCommunicationActivity? communicationActivity;
 
         public int Id { get; set; }
 
@@ -32,6 +32,6 @@ namespace WorkingHours.ViewModels
 
         public bool Active { get => active; set => Set(ref active, value); }
 
-        public ControllerCommunicationActivity CommunicationActivity { get => communicationActivity; set => Set(ref communicationActivity, value); }
+        public ControllerCommunicationActivity? CommunicationActivity { get => communicationActivity; set => Set(ref communicationActivity, value); }
     }
 }
