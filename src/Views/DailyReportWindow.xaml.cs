@@ -29,6 +29,7 @@ namespace WorkingHours.Views
             try
             {
                 InitializeComponent();
+                Closed += (sender, e) => db.Dispose();
                 Date_dp.SelectedDate = DateTime.Now;
                 Report_rv.Load += Report_Load;
                 log.Info(nameof(DailyReportWindow), UserService.username, $"Selected date:{Date_dp.SelectedDate}", customisedMessage: "Success");
@@ -141,7 +142,7 @@ namespace WorkingHours.Views
 
                 foreach (var item in data)
                 {
-                    string newLine = $"{item.FullName},{item.PersonalNumber},{item.Working}";
+                    string newLine = $"\"{item.FullName.Replace("\"", "\"\"")}\",\"{item.PersonalNumber}\",\"{item.Working.Replace("\"", "\"\"")}\"";
                     sb.AppendLine(newLine);
                 }
 
@@ -166,6 +167,7 @@ namespace WorkingHours.Views
             catch (Exception ex)
             {
                 log.Error(nameof(ExportToCSV_Click), UserService.username, null, "", ex);
+                _ = MessageBox.Show(Reports.DailyReport_Save_Error);
             }           
         }
 
@@ -180,7 +182,7 @@ namespace WorkingHours.Views
                 sb.AppendLine(date.ToShortDateString());
                 foreach (var item in data)
                 {
-                    string newLine = $"{item.FullName},{item.PersonalNumber},{item.Working}";
+                    string newLine = $"\"{item.FullName.Replace("\"", "\"\"")}\",\"{item.PersonalNumber}\",\"{item.Working.Replace("\"", "\"\"")}\"";
                     sb.AppendLine(newLine);
                 }
 
@@ -205,6 +207,7 @@ namespace WorkingHours.Views
             catch (Exception ex)
             {
                 log.Error(nameof(ExportToCSVwithDate_Click), UserService.username, null, "", ex);
+                _ = MessageBox.Show(Reports.DailyReport_Save_Error);
             }  
         }
 

@@ -88,7 +88,8 @@ namespace WorkingHours.Views
             }
             catch (Exception ex)
             {
-                log.Error("GeneralReportWindow", UserService.username, $"Model:{model.ToString()}", "", ex);
+                log.Error("GeneralReportWindow", UserService.username, $"Model:{model?.ToString()}", "", ex);
+                Close();
             }
         }
 
@@ -431,7 +432,7 @@ namespace WorkingHours.Views
                         }
                         if (isHoliday)
                         {
-                            item.RegularNotice = "\n" + Reports.GeneralReport_Holiday + ": " + holiday.Name;
+                            item.RegularNotice += "\n" + Reports.GeneralReport_Holiday + ": " + holiday.Name;
                         }
 
                         #region Save entrance
@@ -818,6 +819,7 @@ namespace WorkingHours.Views
             catch (Exception ex)
             {
                 log.Error("CreateContainer", UserService.username, string.Format("Employee id:{0}", employeeId), "", ex);
+                throw ex;
             }
         }
 
@@ -969,7 +971,7 @@ namespace WorkingHours.Views
         private void Number_tb_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             TextBox textBox = sender as TextBox;
-            e.Handled = !IsNumber(textBox.Text + e.Text, textBox.Tag.ToString());
+            e.Handled = !IsNumber(textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text), textBox.Tag.ToString());
         }
 
         private void Number_tb_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -978,7 +980,7 @@ namespace WorkingHours.Views
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
                 String text = (String)e.DataObject.GetData(typeof(String));
-                if (!IsNumber(textBox.Text + text, textBox.Tag.ToString()))
+                if (!IsNumber(textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, text), textBox.Tag.ToString()))
                 {
                     e.CancelCommand();
                 }
@@ -993,7 +995,7 @@ namespace WorkingHours.Views
             Regex regex = new Regex("[^0-9]+");
             if (tag == "personal")
             {
-                return !regex.IsMatch(text) && int.Parse(text) > 0 && int.Parse(text) < 100000;
+                return !regex.IsMatch(text) && int.TryParse(text, out int number) && number > 0 && number < 100000;
             }
             return !regex.IsMatch(text);
         }

@@ -54,6 +54,7 @@ namespace WorkingHours.Views
             }catch(Exception e)
             {
                 log.Error("CumulativeReportWindow", UserService.username, exception: e);
+                Close();
             }
         }
 

@@ -33,6 +33,7 @@ namespace WorkingHours.Views
             try
             {
                 InitializeComponent();
+                Closed += (sender, e) => db.Dispose();
                 Report_rv.Load += Report_Load;
                 log.Info(nameof(CurrentReportWindow), UserService.username);
             }
@@ -81,7 +82,7 @@ namespace WorkingHours.Views
             catch (Exception ex)
             {
                 log.Error(nameof(ShowButton_Click), UserService.username,
-                    $"Present:{ Present_cb.IsChecked};Absent:{ Absent_cb.IsChecked};EmployeeId:{ (int)Employee_sl.SelectedValue};BusinessUnitId:{ (int)BusinessUnit_sl.SelectedValue}",
+                    $"Present:{ Present_cb.IsChecked};Absent:{ Absent_cb.IsChecked};EmployeeId:{ Employee_sl.SelectedValue};BusinessUnitId:{ BusinessUnit_sl.SelectedValue}",
                     "", ex);
             }
         }
@@ -130,7 +131,7 @@ namespace WorkingHours.Views
                 var str = new StringBuilder();
                 foreach (CurrentReportItemViewModel vm in (List<CurrentReportItemViewModel>)reportItemsDataSource.Value)
                 {
-                    var newLine = $"{vm.FullName},{vm.PersonalNumber},{vm.Presence}";
+                    var newLine = $"\"{vm.FullName.Replace("\"", "\"\"")}\",\"{vm.PersonalNumber}\",\"{vm.Presence.Replace("\"", "\"\"")}\"";
                     str.AppendLine(newLine);
                 }
                 string pathToSaveReport;
@@ -154,6 +155,7 @@ namespace WorkingHours.Views
             catch (Exception ex)
             {
                 log.Error(nameof(ExportToCSV_Click), UserService.username, null, "", ex);
+                _ = MessageBox.Show(Reports.CurrentReport_Save_Error);
             }
         }
         #endregion
@@ -232,7 +234,7 @@ namespace WorkingHours.Views
             catch (Exception ex)
             {
                 log.Error(nameof(CheckCurrentPresence), UserService.username,
-                    $"EntranceId:{regularEntrance.Id};EntranceCreated:{regularEntrance.Created};ExitId:{regularExit.Id};ExitCreated:{regularExit.Created}",
+                    $"EntranceId:{regularEntrance?.Id};EntranceCreated:{regularEntrance?.Created};ExitId:{regularExit?.Id};ExitCreated:{regularExit?.Created}",
                     "", ex);
                 throw ex;
             }

@@ -60,6 +60,7 @@ namespace WorkingHours.Views
             catch (Exception ex)
             {
                 log.Error(nameof(MonthlyReportWindow), UserService.username, $"Filters:{filters}", exception: ex);
+                Close();
             }
         }
 
@@ -270,7 +271,7 @@ namespace WorkingHours.Views
         private void Number_tb_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             TextBox textBox = sender as TextBox;
-            e.Handled = !IsNumber(textBox!.Text + e.Text, textBox.Tag.ToString()!);
+            e.Handled = !IsNumber(textBox!.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text), textBox.Tag.ToString()!);
         }
 
         private void Number_tb_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -279,7 +280,7 @@ namespace WorkingHours.Views
             if (e.DataObject.GetDataPresent(typeof(string)))
             {
                 string text = (string)e.DataObject.GetData(typeof(string));
-                if (!IsNumber(textBox!.Text + text, textBox.Tag.ToString()!)) 
+                if (!IsNumber(textBox!.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, text), textBox.Tag.ToString()!)) 
                 { 
                     e.CancelCommand(); 
                 }
@@ -452,7 +453,9 @@ namespace WorkingHours.Views
                                     isNotWorkingOrHoliday = IsNotWorkingOrHolyday(entrance);
 
                                     days[day].Entrance = entrance.Created.TimeOfDay;
+                                    days[day].EntranceNotice = isNotWorkingOrHoliday || CheckEntranceNotice(entrance);
                                     days[day].Exit = exit.Created.TimeOfDay;
+                                    days[day].ExitNotice = isNotWorkingOrHoliday || CheckExitNotice(exit);
                                     while (entrances.Count > 0 && exits.Count > 0)
                                     {
                                         currentEntrance = entrances.First();
