@@ -11,7 +11,7 @@ namespace WorkingHours.Services
         {
             try
             {
-                Execute(serverName, $"BACKUP DATABASE [{databaseName}] TO DISK = @file", filePath);
+                Execute(serverName, "BACKUP DATABASE @database TO DISK = @file", databaseName, filePath);
                 log.Info(nameof(BackupDatabase), UserService.username, $"Server:{serverName};Database:{databaseName};File:{filePath}", "Success");
             }
             catch (Exception ex)
@@ -25,9 +25,10 @@ namespace WorkingHours.Services
         {
             try
             {
-                Execute(serverName, $"ALTER DATABASE [{databaseName}] SET SINGLE_USER WITH ROLLBACK IMMEDIATE; " +
-                    $"RESTORE DATABASE [{databaseName}] FROM DISK = @file WITH REPLACE; " +
-                    $"ALTER DATABASE [{databaseName}] SET MULTI_USER", backupFilePath);
+                string name = "[" + databaseName.Replace("]", "]]") + "]";
+                Execute(serverName, $"ALTER DATABASE {name} SET SINGLE_USER WITH ROLLBACK IMMEDIATE; " +
+                    "RESTORE DATABASE @database FROM DISK = @file WITH REPLACE; " +
+                    $"ALTER DATABASE {name} SET MULTI_USER", databaseName, backupFilePath);
                 log.Info(nameof(RestoreDatabase), UserService.username, $"Server:{serverName};Database:{databaseName};File:{backupFilePath}", "Success");
             }
             catch (Exception ex)
@@ -37,7 +38,7 @@ namespace WorkingHours.Services
             }
         }
 
-        private static void Execute(string serverName, string sql, string filePath)
+        private static void Execute(string serverName, string sql, string databaseName, string filePath)
         {
             SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder(AppSettings.sql)
             {
@@ -48,6 +49,7 @@ namespace WorkingHours.Services
             using (SqlCommand command = new SqlCommand(sql, connection))
             {
                 command.CommandTimeout = 0;
+                command.Parameters.AddWithValue("@database", databaseName);
                 command.Parameters.AddWithValue("@file", filePath);
                 connection.Open();
                 command.ExecuteNonQuery();

@@ -9,8 +9,6 @@ namespace WorkingHours.Services
 {
     public static class UserService
     {
-        private static readonly byte[] salt = Encoding.UTF8.GetBytes("WorkingHours.UserService");
-
         public static string username;
         public static int userId;
         public static UserLevel? level;
@@ -18,10 +16,26 @@ namespace WorkingHours.Services
 
         public static byte[] GenerateSaltedHash(string password)
         {
-            using (SHA256 algorithm = SHA256.Create())
+            byte[] salt = new byte[16];
+            using (RandomNumberGenerator random = RandomNumberGenerator.Create())
             {
-                return algorithm.ComputeHash(Encoding.UTF8.GetBytes(password).Concat(salt).ToArray());
+                random.GetBytes(salt);
             }
+            return GenerateSaltedHash(password, salt);
+        }
+
+        // The stored value is the salt followed by the PBKDF2 hash of the password
+        private static byte[] GenerateSaltedHash(string password, byte[] salt)
+        {
+            using (Rfc2898DeriveBytes algorithm = new Rfc2898DeriveBytes(Encoding.UTF8.GetBytes(password), salt, 100000, HashAlgorithmName.SHA256))
+            {
+                return salt.Concat(algorithm.GetBytes(32)).ToArray();
+            }
+        }
+
+        public static bool VerifyPassword(string password, byte[] storedHash)
+        {
+            return storedHash != null && CompareByteArrays(storedHash, GenerateSaltedHash(password, storedHash.Take(16).ToArray()));
         }
 
         public static bool CompareByteArrays(byte[] array1, byte[] array2)
@@ -42,7 +56,7 @@ namespace WorkingHours.Services
                 {
                     return PasswordCheckResult.NotExist;
                 }
-                return CompareByteArrays(user.Password, GenerateSaltedHash(password)) ? PasswordCheckResult.Correct : PasswordCheckResult.Incorrect;
+                return VerifyPassword(password, user.Password) ? PasswordCheckResult.Correct : PasswordCheckResult.Incorrect;
             }
         }
 

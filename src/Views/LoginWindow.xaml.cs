@@ -37,7 +37,7 @@ namespace WorkingHours.Views
 
                     if (user != null)
                     {
-                        if (UserService.CompareByteArrays(UserService.GenerateSaltedHash(Password_pb.Password), user.Password))
+                        if (UserService.VerifyPassword(Password_pb.Password, user.Password))
                         {
                             if (user.Active)
                             {

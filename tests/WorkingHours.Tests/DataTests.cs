@@ -33,5 +33,15 @@ namespace WorkingHours.Tests
             // TRUNCATE TABLE EventWorkingSchedules needs no foreign key to point at it
             Assert.Contains("alter table [dbo].[EventWorkingSchedules] add constraint [Event_WorkingSchedule] foreign key ([Id]) references [dbo].[Events]([Id])", script);
         }
+
+        [Fact]
+        public void PasswordHashesOfTheSamePasswordDifferAndBothVerify()
+        {
+            byte[] first = UserService.GenerateSaltedHash("admin"), second = UserService.GenerateSaltedHash("admin");
+
+            Assert.False(UserService.CompareByteArrays(first, second));
+            Assert.True(UserService.VerifyPassword("admin", first) && UserService.VerifyPassword("admin", second));
+            Assert.False(UserService.VerifyPassword("admin1", first));
+        }
     }
 }

@@ -21,6 +21,7 @@ namespace WorkingHours.Views
         public OtherSettingsWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -162,7 +163,7 @@ namespace WorkingHours.Views
         private void Number_tb_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             TextBox tb = sender as TextBox;
-            e.Handled = !IsNumber(tb.Text + e.Text, tb.Tag.ToString());
+            e.Handled = !IsNumber(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, e.Text), tb.Tag.ToString());
         }
 
         private void Number_tb_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -171,7 +172,7 @@ namespace WorkingHours.Views
             if (e.DataObject.GetDataPresent(typeof(String)))
             {
                 String text = (String)e.DataObject.GetData(typeof(String));
-                if (!IsNumber(tb.Text + text, tb.Tag.ToString()))
+                if (!IsNumber(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, text), tb.Tag.ToString()))
                 {
                     e.CancelCommand();
                 }

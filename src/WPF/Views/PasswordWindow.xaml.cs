@@ -15,6 +15,7 @@ namespace WorkingHours.Views
         public PasswordWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

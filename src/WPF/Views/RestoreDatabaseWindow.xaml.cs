@@ -117,7 +117,7 @@ namespace WorkingHours.Views
             try
             {
                 RestoreDatabaseViewModel rdvm = (RestoreDatabaseViewModel)e.Argument;
-                SqlConnection.ClearPool(new SqlConnection(AppSettings.sql));
+                using (SqlConnection connection = new SqlConnection(AppSettings.sql)) SqlConnection.ClearPool(connection);
                 BackupRestore.RestoreDatabase(rdvm.ServerName, rdvm.DatabaseName, rdvm.FileLocation);
                 restoreSuccessful = true;
                 log.Info(nameof(SqlWorker_DoWork), UserService.username, "Server:" + rdvm.ServerName + ";Database:" + rdvm.DatabaseName + ";Location:" + rdvm.FileLocation, "Success");

@@ -24,6 +24,7 @@ namespace WorkingHours.Views
         public UsersWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -123,7 +124,7 @@ namespace WorkingHours.Views
                             {
                                 DataGridRow row = Users_gd.ItemContainerGenerator.ContainerFromIndex(Users_gd.SelectedIndex) as DataGridRow;
 
-                                if (Users_gd != null)
+                                if (row != null)
                                 {
                                     Users_gd.UnselectAll();
 

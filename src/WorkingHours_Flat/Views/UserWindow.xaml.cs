@@ -27,6 +27,7 @@ namespace WorkingHours.Views
         public UserWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
