@@ -163,7 +163,7 @@ namespace WorkingHours.Services
                                         validity = EventValidityType.Warning;
                                     }
 
-                                    if (previousEvent != null)
+                                    if (previousEvent != null && previousEvent.Type == EventType.PauseExit)
                                     {
                                         var breakTotal = (eventToCheck.Created.Subtract(previousEvent.Created)).TotalMinutes;
                                         if (breakTotal > (double?)(eventToCheck.WorkingSchedule.BreakTotal) && eventToCheck.WorkingSchedule.BreakTotal != null)
@@ -303,11 +303,11 @@ namespace WorkingHours.Services
                                     }
                                     if (!EventService.IsInBreakTime(eventToCheck))
                                     {
-                                        notice = Resources.Events.Event_Notice_OutsideWorkTime;
+                                        notice = Resources.Events.Event_Notice_OutsideBreakTime;
                                         validity = EventValidityType.Warning;
                                     }
 
-                                    if (previousEvent != null)
+                                    if (previousEvent != null && previousEvent.Type == EventType.PauseExit)
                                     {
                                         var breakTotal = (eventToCheck.Created.Subtract(previousEvent.Created)).TotalMinutes;
                                         if (breakTotal > (double?)(eventToCheck.WorkingSchedule.BreakTotalMax != null ? eventToCheck.WorkingSchedule.BreakTotalMax : eventToCheck.WorkingSchedule.BreakTotal) &&
@@ -322,7 +322,7 @@ namespace WorkingHours.Services
                                 case EventType.PauseExit:
                                     if (!EventService.IsInBreakTime(eventToCheck))
                                     {
-                                        notice = Resources.Events.Event_Notice_OutsideWorkTime;
+                                        notice = Resources.Events.Event_Notice_OutsideBreakTime;
                                         validity = EventValidityType.Warning;
                                     }
                                     break;
@@ -341,7 +341,7 @@ namespace WorkingHours.Services
                                     validity = EventValidityType.Warning;
                                 }
 
-                                if (previousEvent != null)
+                                if (previousEvent != null && previousEvent.Type == EventType.PauseExit)
                                 {
                                     var breakTotal = (eventToCheck.Created.Subtract(previousEvent.Created)).TotalMinutes;
                                     if (breakTotal > (double?)(eventToCheck.WorkingSchedule.BreakTotal) && eventToCheck.WorkingSchedule.BreakTotal != null)
@@ -477,7 +477,7 @@ namespace WorkingHours.Services
 
                     var schedule = employee.WorkingSchedule;
 
-                    if (schedule.Type != WorkingHourType.Flexible)
+                    if (schedule != null && schedule.Type != WorkingHourType.Flexible)
                     {
                         List<WorkingSchedule> workings = new List<WorkingSchedule>() { employee.WorkingSchedule };
 
@@ -1405,7 +1405,7 @@ namespace WorkingHours.Services
                     sbSchedules.Append(string.Format("Id:{0};Name:{1};", s.Id, s.Name));
                 }
 
-                log.Error("GetClosestSchedule", UserService.username, "Schedules:" + sbSchedules.ToString() + ";Parsed event:" + parsedEvent.ToString() + ";Last event:" + lastEvent.ToString() + ";Last regular entrance:" + lastRegularEntrance.ToString() + ";Last regular exit:" + lastRegularExit.ToString(), "", ex);
+                log.Error("GetClosestSchedule", UserService.username, "Schedules:" + sbSchedules.ToString() + ";Parsed event:" + parsedEvent.ToString() + ";Last event:" + lastEvent?.ToString() + ";Last regular entrance:" + lastRegularEntrance?.ToString() + ";Last regular exit:" + lastRegularExit?.ToString(), "", ex);
                 throw ex;
             }
         }

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using WorkingHours.Models;
 using WorkingHours.Services;
+using WorkingHours.ViewModels;
 using Xunit;
 
 namespace WorkingHours.Tests
@@ -67,6 +70,17 @@ namespace WorkingHours.Tests
             {
                 Assert.Same(days[(int)day], EventService.GetWeekDay(day, schedule));
             }
+        }
+
+        [Fact]
+        public void GetClosestScheduleRethrowsItsOwnErrorWhenThereIsNoLastEvent()
+        {
+            var method = typeof(EventService).GetMethod("GetClosestSchedule", BindingFlags.NonPublic | BindingFlags.Static);
+            var schedules = new List<WorkingSchedule> { new WorkingSchedule { BreakStartHour = 12, BreakEndHour = 13 } };
+            var pause = new ParsedEventViewModel { Created = DateTime.Parse("2024-03-04 12:10"), Type = EventType.PauseEntrance };
+
+            var error = Assert.Throws<TargetInvocationException>(() => method.Invoke(null, new object[] { schedules, pause, null, null, null }));
+            Assert.IsType<InvalidOperationException>(error.InnerException);
         }
 
         [Theory]

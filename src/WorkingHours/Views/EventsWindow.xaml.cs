@@ -244,7 +244,7 @@ namespace WorkingHours.Views
 					if (changeEventWindow.DialogResult == true)
 					{
 						DataGridRow changedRow = Events_dg.ItemContainerGenerator.ContainerFromIndex(Events_dg.SelectedIndex) as DataGridRow;
-						if (Events_dg != null)
+						if (changedRow != null)
 						{
 							Events_dg.UnselectAll();
 
@@ -474,7 +474,7 @@ namespace WorkingHours.Views
 						if (ConfirmationWindow.Show(new ConfirmationViewModel()
 						{
 							Title = Events.Events_RemoveConfirmWindows_Title,
-							Content = Events.Events_RemoveConfirmWindows_Title,
+							Content = Events.Events_RemoveConfirmWindows_Content,
 							Confirm = Events.Events_RemoveConfirmWindows_Confirm,
 							Cancel = Events.Events_RemoveConfirmWindows_Cancel
 						}))

@@ -108,6 +108,7 @@ namespace WorkingHours.Views
                         this.Close();
 
                         this.log.Info(nameof(Window_Loaded), UserService.username, $"User level:{UserService.level}", "Application closing");
+                        return;
                     }
                     
                     this.User_lb.Content = UserService.username;
@@ -200,9 +201,8 @@ namespace WorkingHours.Views
                 DateTime from = DateTime.Today;
                 DateTime to = DateTime.Today;
                 to = to.AddDays(1);
-                to = to.AddMinutes(-1);
 
-                var eventRange = db.Events.Where(ev => !ev.Removed && ev.Created > from && ev.Created < to)
+                var eventRange = db.Events.Where(ev => !ev.Removed && ev.Created >= from && ev.Created < to)
                     .Select(ev => new EventViewModel
                     {
                         Id = ev.Id,

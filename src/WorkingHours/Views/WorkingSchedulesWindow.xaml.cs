@@ -98,7 +98,7 @@ namespace WorkingHours.Views
                     if (window.DialogResult == true)
                     {
                         DataGridRow dataGridRow = Schedules_gd.ItemContainerGenerator.ContainerFromIndex(Schedules_gd.SelectedIndex) as DataGridRow;
-                        if (Schedules_gd != null)
+                        if (dataGridRow != null)
                         {
                             Schedules_gd.UnselectAll();
                             ColorAnimation animation = new ColorAnimation();

@@ -270,7 +270,7 @@ namespace WorkingHours.Views
         private void Number_tb_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             TextBox textBox = sender as TextBox;
-            e.Handled = !IsNumber(textBox.Text + e.Text, textBox.Tag.ToString());
+            e.Handled = !IsNumber(textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text), textBox.Tag.ToString());
         }
 
         private void Number_tb_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -279,7 +279,7 @@ namespace WorkingHours.Views
             if (e.DataObject.GetDataPresent(typeof(System.String)))
             {
                 string clipboard = (string)e.DataObject.GetData(typeof(System.String));
-                if (!IsNumber(textBox.Text + clipboard, textBox.Tag.ToString()))
+                if (!IsNumber(textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, clipboard), textBox.Tag.ToString()))
                 {
                     e.CancelCommand();
                 }
@@ -293,33 +293,34 @@ namespace WorkingHours.Views
         private static bool IsNumber(string text, string tag)
         {
             Regex regex = new Regex("[^0-9]+");
+            bool isNumber = int.TryParse(text, out int number);
 
             switch (tag)
             {
                 case "hour":
-                    return !regex.IsMatch(text) && (Int32.Parse(text) >= 0) && (Int32.Parse(text) < 24);
+                    return !regex.IsMatch(text) && isNumber && (number >= 0) && (number < 24);
 
                 case "minute":
-                    return !regex.IsMatch(text) && (Int32.Parse(text) >= 0) && (Int32.Parse(text) < 60);
+                    return !regex.IsMatch(text) && isNumber && (number >= 0) && (number < 60);
 
                 case "offset":
                     // 2 hours in minutes max
-                    return !regex.IsMatch(text) && (Int32.Parse(text) >= 0) && !(Int32.Parse(text) > 120);
+                    return !regex.IsMatch(text) && isNumber && (number >= 0) && !(number > 120);
 
                 case "total":
                     // 12 hours max
-                    return !regex.IsMatch(text) && (Int32.Parse(text) >= 0) && !(Int32.Parse(text) > 12);
+                    return !regex.IsMatch(text) && isNumber && (number >= 0) && !(number > 12);
 
                 case "closing":
-                    return !regex.IsMatch(text) && (Int32.Parse(text) >= 0) && (Int32.Parse(text) < 24);
+                    return !regex.IsMatch(text) && isNumber && (number >= 0) && (number < 24);
 
                 case "break":
                     // 2 hours in minutes max
-                    return !regex.IsMatch(text) && (Int32.Parse(text) >= 0) && !(Int32.Parse(text) > 120);
+                    return !regex.IsMatch(text) && isNumber && (number >= 0) && !(number > 120);
 
                 case "overtime":
                     // 1h 30min in minutes max
-                    return !regex.IsMatch(text) && (Int32.Parse(text) >= 0) && !(Int32.Parse(text) > 90); 
+                    return !regex.IsMatch(text) && isNumber && (number >= 0) && !(number > 90); 
                     
 
                 default:

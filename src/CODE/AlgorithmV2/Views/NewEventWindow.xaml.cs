@@ -232,7 +232,7 @@ namespace WorkingHours.Views
         {
             var tb = sender as TextBox;
 
-            e.Handled = !IsNumber(tb.Text + e.Text, tb.Tag.ToString());
+            e.Handled = !IsNumber(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, e.Text), tb.Tag.ToString());
         }
         
         private void Number_tb_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -243,7 +243,7 @@ namespace WorkingHours.Views
             if (e.DataObject.GetDataPresent(typeof(String)))
             {
                 string text = (String)e.DataObject.GetData(typeof(String));
-                if (!IsNumber(tb.Text + text, tb.Tag.ToString()))
+                if (!IsNumber(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, text), tb.Tag.ToString()))
                 {
                     //cancel paste
                     e.CancelCommand();
@@ -263,23 +263,24 @@ namespace WorkingHours.Views
         private static bool IsNumber(string text, string tag)
         {
             var regex = new Regex("[^0-9]+");
+            var isNumber = int.TryParse(text, out int number);
 
             switch (tag)
             {
                 case "hour":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 24;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number < 24;
                 case "minute":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 60;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number < 60;
                 case "offset":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) <= 120;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number <= 120;
                 case "total":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) <= 12;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number <= 12;
                 case "closing":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 24;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number < 24;
                 case "break":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) <= 120;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number <= 120;
                 case "overtime":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) <= 90;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number <= 90;
             }
 
             return !regex.IsMatch(text);
