@@ -105,9 +105,9 @@ namespace WorkingHours.ViewModels
                     return ScheduleId != 0 ? null
                         : Schedules != null && Schedules.Any() ? Employees.Employee_WorkingSchedule_Error1 : Employees.Employee_WorkingSchedule_Error2;
                 case nameof(Card1Part):
-                    return Required(Card1Part, Employees.Employee_CardNumber_Error);
+                    return UseCard ? Required(Card1Part, Employees.Employee_CardNumber_Error) : null;
                 case nameof(Card2Part):
-                    return Required(Card2Part, Employees.Employee_CardNumber_Error);
+                    return UseCard ? Required(Card2Part, Employees.Employee_CardNumber_Error) : null;
                 case nameof(Pin):
                     return UsePin ? Required(Pin, Employees.Employee_Pin_Error) : null;
                 case nameof(UseCard):

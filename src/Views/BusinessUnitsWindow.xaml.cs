@@ -106,7 +106,7 @@ namespace WorkingHours.Views
                     if (wnd.DialogResult == true)
                     {
                         var row = Units_dg.ItemContainerGenerator.ContainerFromIndex(Units_dg.SelectedIndex) as DataGridRow;
-                        if (Units_dg != null)
+                        if (row != null)
                         {
                             Units_dg.UnselectAll();
                             var anim = new ColorAnimation();

@@ -127,6 +127,7 @@ namespace WorkingHours.Views
                             Confirm = WorkingHours.Resources.Employees.Employee_Modal_NoControllerPosition_Btn
                         });
                         Close();
+                        return;
                     }
 
                     int PersonalNumber = EmployeeViewModel.NextPersonalNumber();
@@ -140,6 +141,7 @@ namespace WorkingHours.Views
                             Confirm = WorkingHours.Resources.Employees.Employee_Modal_NoPersonalNumber_Btn
                         });
                         Close();
+                        return;
                     }
 
                     Employee_fm.DataContext = new EmployeeViewModel
@@ -270,8 +272,8 @@ namespace WorkingHours.Views
                         employee.ControllerPosition = model.ControllerPosition;
                         employee.Card.UseCard = model.UseCard;
                         employee.Card.CardWithPin = model.CardWithPin;
-                        employee.Card.FirstPart = model.Card1Part.Value;
-                        employee.Card.SecondPart = model.Card2Part.Value;
+                        employee.Card.FirstPart = model.Card1Part.GetValueOrDefault();
+                        employee.Card.SecondPart = model.Card2Part.GetValueOrDefault();
                         employee.Card.UsePin = model.UsePin;
                         employee.Card.Pin = model.Pin;
                         employee.Card.UseFingerprint = model.UseFingerprint;
@@ -362,6 +364,20 @@ namespace WorkingHours.Views
                             }
                         }
 
+                        if (model.Employed && model.UsePin)
+                        {
+                            if (db.Employees.Any(em => em.Card.Pin == model.Pin))
+                            {
+                                InformationWindow.Show(new InformationViewModel
+                                {
+                                    Title = WorkingHours.Resources.Employees.Employee_Modal_PinNumberExists_Title,
+                                    Content = WorkingHours.Resources.Employees.Employee_Modal_PinNumberExists_Content + ", " + db.Employees.FirstOrDefault(em => em.Card.Pin == model.Pin).FullName,
+                                    Confirm = WorkingHours.Resources.Employees.Employee_Modal_PinNumberExists_Btn
+                                });
+                                return;
+                            }
+                        }
+
                         Employee employee = new Employee
                         {
                             Name = model.Name,
@@ -380,8 +396,8 @@ namespace WorkingHours.Views
                             {
                                 UseCard = model.UseCard,
                                 CardWithPin = model.CardWithPin,
-                                FirstPart = model.Card1Part.Value,
-                                SecondPart = model.Card2Part.Value,
+                                FirstPart = model.Card1Part.GetValueOrDefault(),
+                                SecondPart = model.Card2Part.GetValueOrDefault(),
                                 UsePin = model.UsePin,
                                 Pin = model.Pin,
                                 UseFingerprint = model.UseFingerprint,
@@ -454,7 +470,7 @@ namespace WorkingHours.Views
         {
             TextBox TexBox = sender as TextBox;
 
-            e.Handled = !IsNumber(TexBox.Text + e.Text, TexBox.Tag.ToString());
+            e.Handled = !IsNumber(TexBox.Text.Remove(TexBox.SelectionStart, TexBox.SelectionLength).Insert(TexBox.SelectionStart, e.Text), TexBox.Tag.ToString());
         }
 
         private void Number_tb_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -464,7 +480,7 @@ namespace WorkingHours.Views
             if (e.DataObject.GetDataPresent(typeof(String)))
             {
                 String TextData = (String)e.DataObject.GetData(typeof(String));
-                if (!IsNumber(TexBox.Text + TextData, TexBox.Tag.ToString()))
+                if (!IsNumber(TexBox.Text.Remove(TexBox.SelectionStart, TexBox.SelectionLength).Insert(TexBox.SelectionStart, TextData), TexBox.Tag.ToString()))
                 {
                     e.CancelCommand();
                 }
@@ -478,17 +494,18 @@ namespace WorkingHours.Views
         private static bool IsNumber(string text, string tag)
         {
             Regex NonNumeric = new Regex("[^0-9]+");
+            bool isNumber = int.TryParse(text, out int number);
 
             switch (tag)
             {
                 case "personal":
-                    return !NonNumeric.IsMatch(text) && int.Parse(text) > 0 && int.Parse(text) < 100000 ? true : false;
+                    return !NonNumeric.IsMatch(text) && isNumber && number > 0 && number < 100000 ? true : false;
                 case "card1part":
-                    return !NonNumeric.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 100000 ? true : false;
+                    return !NonNumeric.IsMatch(text) && isNumber && number >= 0 && number < 100000 ? true : false;
                 case "card2part":
-                    return !NonNumeric.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 100000 ? true : false;
+                    return !NonNumeric.IsMatch(text) && isNumber && number >= 0 && number < 100000 ? true : false;
                 case "pin":
-                    return !NonNumeric.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 10000 ? true : false;
+                    return !NonNumeric.IsMatch(text) && isNumber && number >= 0 && number < 10000 ? true : false;
                 default:
                     return !NonNumeric.IsMatch(text);
             }

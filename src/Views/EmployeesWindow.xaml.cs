@@ -186,7 +186,7 @@ namespace WorkingHours.Views
                     {
                         DataGridRow dgr = Employees_dg.ItemContainerGenerator.ContainerFromIndex(Employees_dg.SelectedIndex) as DataGridRow;
 
-                        if (Employees_dg is DataGrid dataGrid)
+                        if (dgr != null && Employees_dg is DataGrid dataGrid)
                         {
                             dataGrid.UnselectAll();
 

@@ -61,21 +61,22 @@ namespace WorkingHours.Views
 
         private void ConfirmButton_Click(object sender, RoutedEventArgs e)
         {
-            if (model.IsValid)
+            if (model != null && model.IsValid)
             {
+                bool saved = true;
                 if (model.EmployeeId != 0)
                 {
-                    AddLeave(model.EmployeeId, model.ScheduleId);
+                    saved = AddLeave(model.EmployeeId, model.ScheduleId);
                 }
                 else
                 {
                     foreach (var em in db.Employees.Where(emp => emp.Active && emp.Employed).ToList())
                     {
-                        AddLeave(em.Id, em.WorkingSchedule.Id);
+                        saved &= AddLeave(em.Id, em.WorkingSchedule.Id);
                     }
                 }
 
-                DialogResult = true;
+                DialogResult = saved;
                 Close();
             }
             else
@@ -88,7 +89,8 @@ namespace WorkingHours.Views
         /// Add leave duration per employee
         /// </summary>
         /// <param name="employeeId"></param>
-        private void AddLeave(int employeeId, int scheduleId)
+        /// <returns>False when the leave was not saved</returns>
+        private bool AddLeave(int employeeId, int scheduleId)
         {
             try
             {
@@ -170,10 +172,12 @@ namespace WorkingHours.Views
                 });
 
                 log.Info(nameof(ConfirmButton_Click), UserService.username, $"Employee id:{employeeId};Leave id:{leave.Id}", "Success");
+                return true;
             }
             catch (Exception ex)
             {
                 log.Error(nameof(ConfirmButton_Click), UserService.username, $"Employee id:{employeeId}", "", ex);
+                return false;
             }
         }
 
@@ -200,7 +204,7 @@ namespace WorkingHours.Views
         private void Number_tb_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             var tb = sender as TextBox;
-            e.Handled = !IsNumber(tb.Text + e.Text, tb.Tag.ToString());
+            e.Handled = !IsNumber(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, e.Text), tb.Tag.ToString());
         }
 
         private void Number_tb_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -209,7 +213,7 @@ namespace WorkingHours.Views
             if (e.DataObject.GetDataPresent(typeof(String)))
             {
                 String text = (String)e.DataObject.GetData(typeof(String));
-                if (!IsNumber(tb.Text + text, tb.Tag.ToString())) e.CancelCommand();
+                if (!IsNumber(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, text), tb.Tag.ToString())) e.CancelCommand();
             }
             else e.CancelCommand();
         }
@@ -217,12 +221,13 @@ namespace WorkingHours.Views
         private static bool IsNumber(string text, string tag)
         {
             var regex = new System.Text.RegularExpressions.Regex("[^0-9]+"); //regex that matches disallowed text
+            var isNumber = int.TryParse(text, out int number);
             switch (tag)
             {
                 case "personal":
-                    return !regex.IsMatch(text) && int.Parse(text) > 0 && int.Parse(text) < 100000;
+                    return !regex.IsMatch(text) && isNumber && number > 0 && number < 100000;
                 case "hours":
-                    return !regex.IsMatch(text) && int.Parse(text) > 0 && int.Parse(text) < 25;
+                    return !regex.IsMatch(text) && isNumber && number > 0 && number < 25;
                 default:
                     return !regex.IsMatch(text);
             }

@@ -113,7 +113,7 @@ namespace WorkingHours.Views
                     if (window.DialogResult == true)
                     {
                         DataGridRow row = Positions_dg.ItemContainerGenerator.ContainerFromIndex(Positions_dg.SelectedIndex) as DataGridRow;
-                        if(Positions_dg != null)
+                        if(row != null)
                         {
                             Positions_dg.UnselectAll();
 

@@ -130,6 +130,19 @@ namespace WorkingHours.Tests
             AssertRuleBroken(ValidEmployee(), breakRule, property, error);
         }
 
+        [Fact]
+        public void EmployeeWithoutCardUseNeedsNoCardNumber()
+        {
+            var model = ValidEmployee();
+            model.UseCard = false;
+            model.UsePin = true;
+            model.Pin = 1234;
+            model.Card1Part = null;
+            model.Card2Part = null;
+
+            Assert.True(model.IsValid);
+        }
+
         [Theory]
         [MemberData(nameof(ControllerRules))]
         public void ControllerBreakingARuleOfItsInterfaceShowsItsError(Action<ControllerViewModel> breakRule, string property, string error)

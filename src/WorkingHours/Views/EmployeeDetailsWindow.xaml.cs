@@ -20,6 +20,7 @@ namespace WorkingHours.Views
         public EmployeeDetailsWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

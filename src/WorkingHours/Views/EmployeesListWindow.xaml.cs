@@ -25,6 +25,7 @@ namespace WorkingHours.Views
         public EmployeesListWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -54,7 +55,7 @@ namespace WorkingHours.Views
                     default:
                         log.Warn("Window_Loaded", UserService.username, string.Format("List id:{0};List id:{1}", listId, listType?.ToString()), "Type is not valid");
                         this.Close();
-                        break;
+                        return;
                 }
 
                 //Setting DataContext variable

@@ -107,7 +107,7 @@ namespace WorkingHours.Views
 
                     var row = (DataGridRow)Holidays_dg.ItemContainerGenerator.ContainerFromIndex(Holidays_dg.SelectedIndex);
 
-                    if (Holidays_dg != null)
+                    if (row != null)
                     {
                         Holidays_dg.UnselectAll();
                         ColorAnimation fadeInAnimation = new ColorAnimation();
