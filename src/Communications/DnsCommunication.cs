@@ -69,6 +69,7 @@ namespace WorkingHours.Communications
         {
             try
             {
+                connectionTimer.Stop();
                 if (Controllers.Count == 0)
                 {
                     return;
@@ -82,7 +83,10 @@ namespace WorkingHours.Communications
 
                 foreach (var item in Controllers)
                 {
-                    commands.Add(new ControllerCommandViewModel() { Command = ControllerCommandType.SetRTC, NodeId = item.NodeId });
+                    if (!commands.Any(c => c.Command == ControllerCommandType.SetRTC && c.NodeId == item.NodeId))
+                    {
+                        commands.Add(new ControllerCommandViewModel() { Command = ControllerCommandType.SetRTC, NodeId = item.NodeId });
+                    }
                     item.CommunicationActivity = ControllerCommunicationActivity.Slow;
                     item.WaitingNewData = false;
                 }
@@ -90,7 +94,8 @@ namespace WorkingHours.Communications
             }
             catch (Exception ex)
             {
-                log.Error("Connect", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "",ex);
+                log.Error("Connect", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress?.ToString(), "",ex);
+                connectionTimer.Start();
             }
         }
 
@@ -102,6 +107,7 @@ namespace WorkingHours.Communications
                 client.EndConnect(ar);
                 sendTimer.Start();
                 receiveTimer.Start();
+                connectionTimer.Start();
                 Receive(socket);
                 log.Debug("ConnectCallback", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "Success");
             }
@@ -111,7 +117,7 @@ namespace WorkingHours.Communications
                 {
                     log.Error("ConnectCallback", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "",ex);
                     Disconnect();
-                    Connect();
+                    connectionTimer.Start();
                 }
                 catch(Exception e)
                 {
@@ -146,7 +152,7 @@ namespace WorkingHours.Communications
         {
             try
             {
-                bool result = socket.Poll(1000, SelectMode.SelectRead) && socket.Available == 0;
+                bool result = !(socket.Poll(1000, SelectMode.SelectRead) && socket.Available == 0);
                 log.Debug("IsOpen", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "Success");
                 return result;
             }
@@ -181,10 +187,17 @@ namespace WorkingHours.Communications
                 int bytesRead = socket.EndReceive(ar);
                 if (bytesRead > 0)
                 {
-                    receivedPackets.Add(state.buffer.Take(bytesRead).ToList());
+                    lock (receivedPackets)
+                    {
+                        receivedPackets.Add(state.buffer.Take(bytesRead).ToList());
+                    }
                     receiveDone.Set();
+                    Receive(socket);
                 }
-                Receive(socket);
+                else
+                {
+                    Disconnect();
+                }
                 log.Debug("ReceiveCallback", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "Success");
             }
             catch (Exception ex)
@@ -420,6 +433,14 @@ namespace WorkingHours.Communications
                 {
                     log.Error("ReceiveTimer_Tick", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "When getting parameters",exc);
                 }
+
+                lock (receivedPackets)
+                {
+                    if (receivedPackets.Count > 0)
+                    {
+                        receivedPackets.RemoveAt(0);
+                    }
+                }
             }
         }
 
@@ -567,19 +588,19 @@ namespace WorkingHours.Communications
         {
             try
             {
-                if (!socket.Connected)
+                if (socket?.Connected != true)
                 {
                     sendTimer.Stop();
                     receiveTimer.Stop();
                     Connect();
-                    log.Debug("ConnectionTimer_Tick", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "Success: socket not connected");
+                    log.Debug("ConnectionTimer_Tick", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress?.ToString(), "Success: socket not connected");
                 }
                 else
                     log.Debug("ConnectionTimer_Tick", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "Success: socket is connected");
             }
             catch(Exception ex)
             {
-                log.Error("ConnectionTimer_Tick", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "",ex);
+                log.Error("ConnectionTimer_Tick", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress?.ToString(), "",ex);
             }
         }
     }

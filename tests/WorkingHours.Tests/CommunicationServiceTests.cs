@@ -1,4 +1,5 @@
 using System.Net;
+using WorkingHours.Controllers;
 using WorkingHours.Services;
 using WorkingHours.ViewModels;
 using Xunit;
@@ -33,6 +34,12 @@ namespace WorkingHours.Tests
         public void LongToIPAddress_GivesTheDottedAddress()
         {
             Assert.Equal("192.168.1.200", CommunicationService.LongToIPAddress(IPAddress.Parse("192.168.1.200").Address));
+        }
+
+        [Fact]
+        public void AddXORandSUM_ChecksumsFromTheGivenStart()
+        {
+            Assert.Equal(new byte[] { 0x7E, 0x04, 0x01, 0x02, 0x03, 0xFE, 0x03 }, ControllerCommon.AddXORandSUM(new byte[] { 0x7E, 0x04, 0x01, 0x02, 0x03 }, 3));
         }
     }
 }

@@ -69,6 +69,7 @@ namespace WorkingHours.Communications
 		{
 			try
 			{
+				connectionTimer.Stop();
 				if (Controllers.Count == 0)
 				{
 					return;
@@ -81,7 +82,10 @@ namespace WorkingHours.Communications
 
 				foreach (var controller in Controllers)
 				{
-					commands.Add(new ControllerCommandViewModel { Command = ControllerCommandType.SetRTC, NodeId = controller.NodeId });
+					if (!commands.Any(c => c.Command == ControllerCommandType.SetRTC && c.NodeId == controller.NodeId))
+					{
+						commands.Add(new ControllerCommandViewModel { Command = ControllerCommandType.SetRTC, NodeId = controller.NodeId });
+					}
 
 					controller.CommunicationActivity = ControllerCommunicationActivity.Slow;
 					controller.WaitingNewData = false;
@@ -92,6 +96,7 @@ namespace WorkingHours.Communications
 			catch (Exception e)
 			{
 				log.Error(nameof(Connect), Services.UserService.username, $"Ip address:{CommunicationService.LongToIPAddress(IpAddress)};Ip port:{IpPort}", "", e);
+				connectionTimer.Start();
 			}
 		}
 		private void ConnectCallback(IAsyncResult ar)
@@ -105,6 +110,7 @@ namespace WorkingHours.Communications
 
 				this.sendTimer.Start();
 				this.receiveTimer.Start();
+				this.connectionTimer.Start();
 				Receive(socket);
 
 				log.Debug(nameof(ConnectCallback), Services.UserService.username, $"Ip address:{CommunicationService.LongToIPAddress(IpAddress)};Ip port:{IpPort}", "Success");
@@ -115,7 +121,7 @@ namespace WorkingHours.Communications
 				{
 					log.Error(nameof(ConnectCallback), Services.UserService.username, $"Ip address:{CommunicationService.LongToIPAddress(IpAddress)};Ip port:{IpPort}", "", e);
 					Disconnect();
-					Connect();
+					connectionTimer.Start();
 				}
 				catch (Exception ex)
 				{
@@ -151,7 +157,7 @@ namespace WorkingHours.Communications
 		{
 			try
 			{
-				var isOpen = socket.Poll(1000, SelectMode.SelectRead) && (socket.Available == 0);
+				var isOpen = !(socket.Poll(1000, SelectMode.SelectRead) && (socket.Available == 0));
 
 				log.Debug(nameof(IsOpen), Services.UserService.username, $"Ip address:{CommunicationService.LongToIPAddress(IpAddress)};Ip port:{IpPort}", "Success");
 
@@ -182,7 +188,6 @@ namespace WorkingHours.Communications
 				try
 				{
 					Disconnect();
-					Connect();
 				}
 				catch (Exception ex)
 				{
@@ -210,12 +215,11 @@ namespace WorkingHours.Communications
 				else
 				{
 					// Remote closed the connection or the socket has been disconnected.
-					// Mark as warning and attempt to reconnect to recover from the remote side closing the socket.
+					// Mark as warning and close the socket; the connection timer reconnects.
 					log.Warn(nameof(ReceiveCallback), Services.UserService.username, $"Ip address:{CommunicationService.LongToIPAddress(IpAddress)};Ip port:{IpPort}", "Zero bytes read - remote closed connection");
 					try
 					{
 						Disconnect();
-						Connect();
 					}
 					catch (Exception ex)
 					{
@@ -229,7 +233,6 @@ namespace WorkingHours.Communications
 				try
 				{
 					Disconnect();
-					Connect();
 				}
 				catch (Exception ex)
 				{
@@ -789,7 +792,7 @@ namespace WorkingHours.Communications
 		{
 			try
 			{
-				if (!socket.Connected)
+				if (socket?.Connected != true)
 				{
 					this.sendTimer.Stop();
 					this.receiveTimer.Stop();

@@ -193,6 +193,7 @@ namespace WorkingHours.Communications
                             receivedPackets.Add(receivedData);
                         }
                         log.Debug(nameof(Receive), UserService.username, string.Format("Bytes to read:{0};Data:{1}", this.serial.BytesToRead, BitConverter.ToString(receivedData.ToArray())), "Success");
+                        receivedData = new List<byte>();
                     }
                 }
             }
@@ -432,6 +433,14 @@ namespace WorkingHours.Communications
                 catch (Exception exSecond)
                 {
                     log.Error(nameof(ReceiveTimer_Tick), UserService.username, "Serial port:" + this.SerialPort, "When getting parameters", exSecond);
+                }
+
+                lock (receivedPackets)
+                {
+                    if (receivedPackets.Count > 0)
+                    {
+                        receivedPackets.RemoveAt(0);
+                    }
                 }
             }
         }

@@ -18,12 +18,12 @@ namespace WorkingHours.Controllers
                 int Res = 0xFF;
                 int SUM = 0;
 
-                for (int i = 2; i < packetBeforeXOR.Length; i++)
+                for (int i = start; i < packetBeforeXOR.Length; i++)
                 {
                     Res ^= packetBeforeXOR[i];
                 }
                 byte[] packetBeforeSUM = packetBeforeXOR.Concat(new byte[] { BitConverter.GetBytes(Res)[0] }).ToArray();
-                for (int i = 2; i < packetBeforeSUM.Length; i++)
+                for (int i = start; i < packetBeforeSUM.Length; i++)
                 {
                     SUM += packetBeforeSUM[i];
                 }
