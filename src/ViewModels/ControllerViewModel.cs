@@ -75,13 +75,13 @@ namespace WorkingHours.ViewModels
                 case nameof(SerialPort):
                     return serial ? Required(SerialPort, Registers.Controller_SerialPort_Error) : null;
                 case nameof(IpAddress1Part):
-                    return ip ? Required(IpAddress1Part, Registers.Controller_IpAddress_Error) : null;
+                    return ip ? InRange(IpAddress1Part, 255, Registers.Controller_IpAddress_Error) : null;
                 case nameof(IpAddress2Part):
-                    return ip ? Required(IpAddress2Part, Registers.Controller_IpAddress_Error) : null;
+                    return ip ? InRange(IpAddress2Part, 255, Registers.Controller_IpAddress_Error) : null;
                 case nameof(IpAddress3Part):
-                    return ip ? Required(IpAddress3Part, Registers.Controller_IpAddress_Error) : null;
+                    return ip ? InRange(IpAddress3Part, 255, Registers.Controller_IpAddress_Error) : null;
                 case nameof(IpAddress4Part):
-                    return ip ? Required(IpAddress4Part, Registers.Controller_IpAddress_Error) : null;
+                    return ip ? InRange(IpAddress4Part, 255, Registers.Controller_IpAddress_Error) : null;
                 case nameof(IpPort):
                     return ip ? Required(IpPort, Registers.Controller_Port_Error) : null;
                 case nameof(DnsUrl):

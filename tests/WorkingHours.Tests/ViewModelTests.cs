@@ -74,6 +74,7 @@ namespace WorkingHours.Tests
             { m => m.NodeId = null, nameof(ControllerViewModel.NodeId), Registers.Controller_NodeId_Error },
             { m => m.SerialPort = null, nameof(ControllerViewModel.SerialPort), Registers.Controller_SerialPort_Error },
             { m => m.InterfaceType = ControllerInterfaceType.IP, nameof(ControllerViewModel.IpAddress3Part), Registers.Controller_IpAddress_Error },
+            { m => { m.InterfaceType = ControllerInterfaceType.IP; m.IpAddress1Part = 256; }, nameof(ControllerViewModel.IpAddress1Part), Registers.Controller_IpAddress_Error },
             { m => m.InterfaceType = ControllerInterfaceType.IP, nameof(ControllerViewModel.IpPort), Registers.Controller_Port_Error },
             { m => m.InterfaceType = ControllerInterfaceType.DNS, nameof(ControllerViewModel.DnsUrl), Registers.Controller_DnsUrl_Error },
             { m => m.InterfaceType = ControllerInterfaceType.DNS, nameof(ControllerViewModel.DnsPort), Registers.Controller_Port_Error }

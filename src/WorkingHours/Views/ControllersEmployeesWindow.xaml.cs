@@ -23,6 +23,7 @@ namespace WorkingHours.Views
         public ControllersEmployeesWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

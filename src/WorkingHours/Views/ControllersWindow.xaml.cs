@@ -25,6 +25,7 @@ namespace WorkingHours.Views
         public ControllersWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -154,9 +155,9 @@ namespace WorkingHours.Views
                             Cancel = Registers.Controllers_Modal_RemoveController_NoBtn
                         }))
                         {
-                            App.RemoveController(controller, null);
                             db.Controllers.Remove(controller);
                             db.SaveChanges();
+                            App.RemoveController(controller, null);
                             _ = controllers.Controllers.Remove(item);
                             log.Info(nameof(RemoveButton_Click), UserService.username, $"Item id:{item.Id}", "Success");
                         }

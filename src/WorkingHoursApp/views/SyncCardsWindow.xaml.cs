@@ -22,6 +22,7 @@ namespace WorkingHours.Views
         public SyncCardsWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -238,6 +239,7 @@ namespace WorkingHours.Views
             catch (Exception ex)
             {
                 log.Error("SyncButton_Click", UserService.username, null, "", ex);
+                App.workerInProgress = false;
             }
         }
 

@@ -27,6 +27,7 @@ namespace WorkingHours.Views
         public ControllerWindow()
         {
             InitializeComponent();
+            Closed += (sender, e) => db.Dispose();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -435,7 +436,7 @@ namespace WorkingHours.Views
         {
             TextBox tb = sender as TextBox;
 
-            e.Handled = !IsNumber(tb.Text + e.Text, tb.Tag.ToString());
+            e.Handled = !IsNumber(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, e.Text), tb.Tag.ToString());
         }
 
         private void Number_tb_Pasting(object sender, DataObjectPastingEventArgs e)
@@ -446,7 +447,7 @@ namespace WorkingHours.Views
             {
                 String text = (String)e.DataObject.GetData(typeof(String));
 
-                if (!IsNumber(tb.Text + text, tb.Tag.ToString()))
+                if (!IsNumber(tb.Text.Remove(tb.SelectionStart, tb.SelectionLength).Insert(tb.SelectionStart, text), tb.Tag.ToString()))
                 {
                     e.CancelCommand();
                 }
@@ -460,19 +461,20 @@ namespace WorkingHours.Views
         private static bool IsNumber(string text, string tag)
         {
             Regex regex = new Regex("[^0-9]+");
+            bool isNumber = int.TryParse(text, out int number);
 
             switch (tag)
             {
                 case "NodeId":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 256;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number < 256;
                 case "SerialPort":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 100;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number < 100;
                 case "IpAddressPart":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 256;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number < 256;
                 case "IpPort":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 65536;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number < 65536;
                 case "DnsPort":
-                    return !regex.IsMatch(text) && int.Parse(text) >= 0 && int.Parse(text) < 65536;
+                    return !regex.IsMatch(text) && isNumber && number >= 0 && number < 65536;
                 default:
                     return !regex.IsMatch(text);
             }
