@@ -26,6 +26,7 @@ namespace WorkingHours.Communications
 
         private CurrentEventsViewModel events = null;
         private List<List<byte>> receivedPackets = new List<List<byte>>();
+        private List<byte> receivedBytes = new List<byte>();
         private IPAddress ipAddress = null;
 
         private Socket socket = null;
@@ -108,6 +109,7 @@ namespace WorkingHours.Communications
                 sendTimer.Start();
                 receiveTimer.Start();
                 connectionTimer.Start();
+                receivedBytes.Clear();
                 Receive(socket);
                 log.Debug("ConnectCallback", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "Success");
             }
@@ -187,9 +189,22 @@ namespace WorkingHours.Communications
                 int bytesRead = socket.EndReceive(ar);
                 if (bytesRead > 0)
                 {
-                    lock (receivedPackets)
+                    // A packet is its head, its length byte and that many bytes; a read may hold part of one or several
+                    foreach (byte data in state.buffer.Take(bytesRead))
                     {
-                        receivedPackets.Add(state.buffer.Take(bytesRead).ToList());
+                        if (receivedBytes.Count == 0 && !Controllers.Any(c => c.Interface.Head == data))
+                        {
+                            continue;
+                        }
+                        receivedBytes.Add(data);
+                        if (receivedBytes.Count > 1 && receivedBytes.Count == receivedBytes[1] + 2)
+                        {
+                            lock (receivedPackets)
+                            {
+                                receivedPackets.Add(receivedBytes);
+                            }
+                            receivedBytes = new List<byte>();
+                        }
                     }
                     receiveDone.Set();
                     Receive(socket);

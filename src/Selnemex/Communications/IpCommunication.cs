@@ -20,6 +20,7 @@ namespace WorkingHours.Communications
 
 		private WorkingHoursDBContext db = new WorkingHoursDBContext();
 		private ConcurrentQueue<List<byte>> receivedPackets = new ConcurrentQueue<List<byte>>();
+		private List<byte> receivedBytes = new List<byte>();
 		private DispatcherTimer sendTimer = new DispatcherTimer();
 		private DispatcherTimer receiveTimer = new DispatcherTimer();
 		private DispatcherTimer connectionTimer = new DispatcherTimer();
@@ -111,6 +112,7 @@ namespace WorkingHours.Communications
 				this.sendTimer.Start();
 				this.receiveTimer.Start();
 				this.connectionTimer.Start();
+				receivedBytes.Clear();
 				Receive(socket);
 
 				log.Debug(nameof(ConnectCallback), Services.UserService.username, $"Ip address:{CommunicationService.LongToIPAddress(IpAddress)};Ip port:{IpPort}", "Success");
@@ -206,7 +208,20 @@ namespace WorkingHours.Communications
 				var count = client.EndReceive(ar);
 				if (count > 0)
 				{
-					receivedPackets.Enqueue(state.buffer.Take(count).ToList());
+					// A packet is its head, its length byte and that many bytes; a read may hold part of one or several
+					foreach (byte data in state.buffer.Take(count))
+					{
+						if (receivedBytes.Count == 0 && !Controllers.Any(c => c.Interface.Head == data))
+						{
+							continue;
+						}
+						receivedBytes.Add(data);
+						if (receivedBytes.Count > 1 && receivedBytes.Count == receivedBytes[1] + 2)
+						{
+							receivedPackets.Enqueue(receivedBytes);
+							receivedBytes = new List<byte>();
+						}
+					}
 					receiveDone.Set();
 					Receive(client);
 
