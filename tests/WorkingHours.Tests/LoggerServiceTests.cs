@@ -21,7 +21,8 @@ namespace WorkingHours.Tests
             new LoggerService(LogManager.GetLogger("DailyReportWindow")).Debug("Show", "admin", null, "Success");
             new LoggerService(LogManager.GetLogger("HomeWindow")).Error("Load", "admin", null, "", new System.Exception("x"));
 
-            string[] lines = appender.GetEvents().Select(e => e.LoggerName + ":" + e.RenderedMessage).ToArray();
+            string[] loggers = { "SerialCommunication", "DailyReportWindow", "HomeWindow" };
+            string[] lines = appender.GetEvents().Where(e => loggers.Contains(e.LoggerName)).Select(e => e.LoggerName + ":" + e.RenderedMessage).ToArray();
             Assert.Equal(new[] { "DailyReportWindow:Show;admin;;Success", "HomeWindow:Load;admin;;" }, lines);
             LoggerService.availableAreas.Clear();
         }
