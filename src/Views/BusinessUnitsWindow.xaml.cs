@@ -143,8 +143,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                var i = Units_dg.SelectedItem;
-                BusinessUnitItemViewModel model = i as BusinessUnitItemViewModel;
+                BusinessUnitItemViewModel model = Units_dg.SelectedItem as BusinessUnitItemViewModel;
                 if (model != null)
                 {
                     BusinessUnit bu = (from b in db.BusinessUnits

@@ -184,8 +184,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                var dataContext = Employee_fm.DataContext;
-                EmployeeViewModel model = dataContext as EmployeeViewModel;
+                EmployeeViewModel model = Employee_fm.DataContext as EmployeeViewModel;
 
                 if (model != null && model.IsValid)
                 {

@@ -101,9 +101,7 @@ namespace WorkingHours.Views
 
                 List<LeaveDay> leaveDays = new List<LeaveDay>();
 
-                int startOffset = 0;
-                int rangeCount = 1;
-                var days = Enumerable.Range(startOffset, rangeCount + (int)(model.To.Value - model.From.Value).TotalDays).Select(offset => model.From.Value.AddDays(offset)).ToList(); // List of dates that refers to current leave
+                var days = Enumerable.Range(0, 1 + (int)(model.To.Value - model.From.Value).TotalDays).Select(offset => model.From.Value.AddDays(offset)).ToList(); // List of dates that refers to current leave
 
                 bool isWorkingDay = false;
 

@@ -152,8 +152,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                var selectedItem = Positions_dg.SelectedItem;
-                if(selectedItem is WorkPositionItemViewModel item)
+                if(Positions_dg.SelectedItem is WorkPositionItemViewModel item)
                 {
                     var workPosition = db.WorkPositions.Include(wp => wp.Employees).FirstOrDefault(wp => wp.Id == item.Id);
                     if (workPosition != null)
