@@ -70,25 +70,25 @@ namespace WorkingHours.Views
                 {
                     if (workPositionFromList != null && workPositionFromList.Id != 0)
                     {
-                        var exported = db.WorkPositions.Where(wp => wp.Id == workPositionFromList.Id)
+                        var workPosition = db.WorkPositions.Where(wp => wp.Id == workPositionFromList.Id)
                             .FirstOrDefault();
 
-                        if(exported == null)
+                        if(workPosition == null)
                         {
                             Close();
                             log.Error("ConfirmButton_Click", UserService.username, $"Work position id:{workPositionFromList?.Id}", "Work position do not exist in db");
                             return;
                         }
 
-                        exported.Name = model.Name;
-                        exported.Description = model.Description;
+                        workPosition.Name = model.Name;
+                        workPosition.Description = model.Description;
 
                         db.SaveChanges();
 
-                        workPositionFromList.Id = exported.Id;
-                        workPositionFromList.Name = exported.Name;
-                        workPositionFromList.Description = exported.Description;
-                        workPositionFromList.Count = exported.Employees.Count;
+                        workPositionFromList.Id = workPosition.Id;
+                        workPositionFromList.Name = workPosition.Name;
+                        workPositionFromList.Description = workPosition.Description;
+                        workPositionFromList.Count = workPosition.Employees.Count;
 
                         DialogResult = true;
 
