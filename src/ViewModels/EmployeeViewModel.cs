@@ -118,15 +118,15 @@ namespace WorkingHours.ViewModels
         }
 
         /// <summary>
-        /// First controller position after <paramref name="second"/> that no employee holds, up to <paramref name="maxPosition"/>; -1 when all are taken
+        /// First controller position after <paramref name="afterPosition"/> that no employee holds, up to <paramref name="maxPosition"/>; -1 when all are taken
         /// </summary>
-        public static int NextControllerPosition(int maxPosition, int second)
+        public static int NextControllerPosition(int maxPosition, int afterPosition)
         {
             using (var db = new WorkingHoursDBContext())
             {
                 var used = new HashSet<int>(db.Employees.Select(em => em.ControllerPosition));
 
-                return Enumerable.Range(second + 1, Math.Max(0, maxPosition - second)).Where(p => !used.Contains(p)).DefaultIfEmpty(-1).First();
+                return Enumerable.Range(afterPosition + 1, Math.Max(0, maxPosition - afterPosition)).Where(p => !used.Contains(p)).DefaultIfEmpty(-1).First();
             }
         }
 
