@@ -16,7 +16,7 @@ namespace WorkingHours.Views
             String_tb.Text = connection;
         }
 
-        private void LoginButton_Click(object sender, RoutedEventArgs e)
+        private void ConfirmButton_Click(object sender, RoutedEventArgs e)
         {
             connection = String_tb.Text;
 
