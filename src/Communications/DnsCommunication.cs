@@ -171,7 +171,7 @@ namespace WorkingHours.Communications
             {
                 TcpIpStateObject state = new TcpIpStateObject();
                 state.workSocket = client;
-                client.BeginReceive(state.buffer, 0, 256, 0, new AsyncCallback(ReceiveCallback), state);
+                client.BeginReceive(state.buffer, 0, TcpIpStateObject.BufferSize, 0, new AsyncCallback(ReceiveCallback), state);
                 log.Debug("Receive", UserService.username, "Dns url:" + DnsUrl + ";Ip port:" + DnsUrl + ";Ip address:" + ipAddress.ToString(), "Success");
             }
             catch (Exception ex)

@@ -180,7 +180,7 @@ namespace WorkingHours.Communications
 				var state = new TcpIpStateObject();
 				state.workSocket = client;
 
-				client.BeginReceive(state.buffer, 0, 256, 0, new AsyncCallback(ReceiveCallback), state);
+				client.BeginReceive(state.buffer, 0, TcpIpStateObject.BufferSize, 0, new AsyncCallback(ReceiveCallback), state);
 
 				log.Debug(nameof(Receive), Services.UserService.username, $"Ip address:{CommunicationService.LongToIPAddress(IpAddress)};Ip port:{IpPort}", "Success");
 			}

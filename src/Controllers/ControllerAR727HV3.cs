@@ -435,7 +435,7 @@ namespace WorkingHours.Controllers
             {
                 bool result = false;
 
-                if (packet[3] == 0x04)
+                if (packet[3] == echoACK)
                 {
                     result = true;
                 }
