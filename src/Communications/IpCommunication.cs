@@ -692,8 +692,7 @@ namespace WorkingHours.Communications
 						}
 						else
 						{
-							var tempCommands = commands.ToList();
-							foreach (var command in tempCommands)
+							foreach (var command in commands.ToList())
 							{
 								if (command.NodeId == controller.NodeId)
 								{

@@ -212,8 +212,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                var dataContext = Controller_fm.DataContext;
-                ControllerViewModel model = dataContext as ControllerViewModel;
+                ControllerViewModel model = Controller_fm.DataContext as ControllerViewModel;
 
                 if (model != null && model.IsValid)
                 {

@@ -201,8 +201,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                var selectedItem = Controllers_lb.SelectedItem;
-                if (selectedItem is Controller controller)
+                if (Controllers_lb.SelectedItem is Controller controller)
                 {
                     Employees_dg.ItemsSource = db.Employees
                         .Where(em => em.Employed)

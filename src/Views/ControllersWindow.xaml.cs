@@ -141,8 +141,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                var selectedItem = Controllers_dg.SelectedItem;
-                if (selectedItem is ControllerItemViewModel item)
+                if (Controllers_dg.SelectedItem is ControllerItemViewModel item)
                 {
                     var controller = db.Controllers.FirstOrDefault(c => c.Id == item.Id);
                     if (controller != null)
