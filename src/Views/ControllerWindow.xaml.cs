@@ -43,9 +43,9 @@ namespace WorkingHours.Views
 
                 if (controllerFromList != null && controllerFromList.Id != 0)
                 {
-                    var sc = db.Controllers.FirstOrDefault(c => c.Id == controllerFromList.Id);
+                    var controller = db.Controllers.FirstOrDefault(c => c.Id == controllerFromList.Id);
 
-                    if (sc == null)
+                    if (controller == null)
                     {
                         Close();
                         log.Error("Window_Loaded", UserService.username, $"Controller id:{controllerFromList?.Id}", "Controller do not exist in db", null);
@@ -53,31 +53,31 @@ namespace WorkingHours.Views
                     }
 
                     Controller_fm.DataContext = new ControllerViewModel { 
-                        Name = sc.Name,
+                        Name = controller.Name,
                         Types = Enum.GetValues(typeof(ControllerType)).Cast<ControllerType>(),
-                        Type = sc.Type,
-                        NodeId = sc.NodeId,
-                        InterfaceType = sc.InterfaceType,
-                        SerialPort = GetSerialPortNumer(sc.SerialPort),
-                        IpAddress1Part = GetIpAddressPart(sc.IpAddress, 1),
-                        IpAddress2Part = GetIpAddressPart(sc.IpAddress, 2),
-                        IpAddress3Part = GetIpAddressPart(sc.IpAddress, 3),
-                        IpAddress4Part = GetIpAddressPart(sc.IpAddress, 4),
-                        IpPort = sc.IpPort,
-                        DnsUrl = sc.DnsUrl,
-                        DnsPort = sc.DnsPort,
+                        Type = controller.Type,
+                        NodeId = controller.NodeId,
+                        InterfaceType = controller.InterfaceType,
+                        SerialPort = GetSerialPortNumer(controller.SerialPort),
+                        IpAddress1Part = GetIpAddressPart(controller.IpAddress, 1),
+                        IpAddress2Part = GetIpAddressPart(controller.IpAddress, 2),
+                        IpAddress3Part = GetIpAddressPart(controller.IpAddress, 3),
+                        IpAddress4Part = GetIpAddressPart(controller.IpAddress, 4),
+                        IpPort = controller.IpPort,
+                        DnsUrl = controller.DnsUrl,
+                        DnsPort = controller.DnsPort,
                         ExtenderTypes = Enum.GetValues(typeof(ControllerExtenderType)).Cast<ControllerExtenderType>(),
-                        ExtenderType = sc.ExtenderType,
+                        ExtenderType = controller.ExtenderType,
                         Events = Enum.GetValues(typeof(EventType)).Cast<EventType>().ToList(),
-                        Button1 = sc.Button1,
-                        Button11 = sc.Button11,
-                        Button2 = sc.Button2,
-                        Button22 = sc.Button22,
-                        Button3 = sc.Button3,
-                        Button33 = sc.Button33,
-                        Button4 = sc.Button4,
-                        Button44 = sc.Button44,
-                        Active = sc.Active
+                        Button1 = controller.Button1,
+                        Button11 = controller.Button11,
+                        Button2 = controller.Button2,
+                        Button22 = controller.Button22,
+                        Button3 = controller.Button3,
+                        Button33 = controller.Button33,
+                        Button4 = controller.Button4,
+                        Button44 = controller.Button44,
+                        Active = controller.Active
                     };
                 }
                 else

@@ -125,9 +125,9 @@ namespace WorkingHours.Views
                         switch (controller.InterfaceType)
                         {
                             case ControllerInterfaceType.Serial:
-                                SerialCommunication s = App.serialCommunications.FirstOrDefault(sc => sc.Controllers.Any(c => c.Id == controller.Id && (c.CommunicationActivity == ControllerCommunicationActivity.Excellent || c.CommunicationActivity == ControllerCommunicationActivity.Good)));
+                                SerialCommunication serialCommunication = App.serialCommunications.FirstOrDefault(sc => sc.Controllers.Any(c => c.Id == controller.Id && (c.CommunicationActivity == ControllerCommunicationActivity.Excellent || c.CommunicationActivity == ControllerCommunicationActivity.Good)));
 
-                                if (s == null || !s.IsOpen())
+                                if (serialCommunication == null || !serialCommunication.IsOpen())
                                 {
                                     App.UpdateWorker(controller.Name + WorkingHours.Resources.Employees.SyncCards_ControllerIsOffline, employees.Count() + 1);
 
@@ -136,7 +136,7 @@ namespace WorkingHours.Views
                                     break;
                                 }
 
-                                s.AddCommand(ControllerCommandType.RemoveAllCards, controller.NodeId, 0, 0, 0, 0, AuthenticationByte.Card);
+                                serialCommunication.AddCommand(ControllerCommandType.RemoveAllCards, controller.NodeId, 0, 0, 0, 0, AuthenticationByte.Card);
 
                                 foreach (var employee in employees)
                                 {
@@ -144,11 +144,11 @@ namespace WorkingHours.Views
                                     {
                                         if (employee.Card.Controllers.Any(c => c.Id == controller.Id))
                                         {
-                                            s.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
+                                            serialCommunication.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
                                         }
                                         else
                                         {
-                                            s.AddCommand(ControllerCommandType.RemoveCardFromSync, controller.NodeId, employee.ControllerPosition, 0, 0, 0, AuthenticationByte.Card);
+                                            serialCommunication.AddCommand(ControllerCommandType.RemoveCardFromSync, controller.NodeId, employee.ControllerPosition, 0, 0, 0, AuthenticationByte.Card);
                                         }
                                     }
                                     else
@@ -159,9 +159,9 @@ namespace WorkingHours.Views
 
                                 break;
                             case ControllerInterfaceType.IP:
-                                IpCommunication i = App.ipCommunications.FirstOrDefault(sc => sc.Controllers.Any(c => c.Id == controller.Id && (c.CommunicationActivity == ControllerCommunicationActivity.Excellent || c.CommunicationActivity == ControllerCommunicationActivity.Good)));
+                                IpCommunication ipCommunication = App.ipCommunications.FirstOrDefault(sc => sc.Controllers.Any(c => c.Id == controller.Id && (c.CommunicationActivity == ControllerCommunicationActivity.Excellent || c.CommunicationActivity == ControllerCommunicationActivity.Good)));
 
-                                if (i == null)
+                                if (ipCommunication == null)
                                 {
                                     App.UpdateWorker(controller.Name + WorkingHours.Resources.Employees.SyncCards_ControllerIsOffline, employees.Count() + 1);
 
@@ -170,7 +170,7 @@ namespace WorkingHours.Views
                                     break;
                                 }
 
-                                i.AddCommand(ControllerCommandType.RemoveAllCards, controller.NodeId, 0, 0, 0, 0, AuthenticationByte.Card);
+                                ipCommunication.AddCommand(ControllerCommandType.RemoveAllCards, controller.NodeId, 0, 0, 0, 0, AuthenticationByte.Card);
 
                                 foreach (var employee in employees)
                                 {
@@ -178,11 +178,11 @@ namespace WorkingHours.Views
                                     {
                                         if (employee.Card.Controllers.Any(c => c.Id == controller.Id))
                                         {
-                                            i.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
+                                            ipCommunication.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
                                         }
                                         else
                                         {
-                                            i.AddCommand(ControllerCommandType.RemoveCardFromSync, controller.NodeId, employee.ControllerPosition, 0, 0, 0, AuthenticationByte.Card);
+                                            ipCommunication.AddCommand(ControllerCommandType.RemoveCardFromSync, controller.NodeId, employee.ControllerPosition, 0, 0, 0, AuthenticationByte.Card);
                                         }
                                     }
                                     else
@@ -193,9 +193,9 @@ namespace WorkingHours.Views
 
                                 break;
                             case ControllerInterfaceType.DNS:
-                                DnsCommunication d = App.dnsCommunications.FirstOrDefault(sc => sc.Controllers.Any(c => c.Id == controller.Id && (c.CommunicationActivity == ControllerCommunicationActivity.Excellent || c.CommunicationActivity == ControllerCommunicationActivity.Good)));
+                                DnsCommunication dnsCommunication = App.dnsCommunications.FirstOrDefault(sc => sc.Controllers.Any(c => c.Id == controller.Id && (c.CommunicationActivity == ControllerCommunicationActivity.Excellent || c.CommunicationActivity == ControllerCommunicationActivity.Good)));
 
-                                if (d == null)
+                                if (dnsCommunication == null)
                                 {
                                     App.UpdateWorker(controller.Name + WorkingHours.Resources.Employees.SyncCards_ControllerIsOffline, employees.Count() + 1);
 
@@ -204,7 +204,7 @@ namespace WorkingHours.Views
                                     break;
                                 }
 
-                                d.AddCommand(ControllerCommandType.RemoveAllCards, controller.NodeId, 0, 0, 0, 0, AuthenticationByte.Card);
+                                dnsCommunication.AddCommand(ControllerCommandType.RemoveAllCards, controller.NodeId, 0, 0, 0, 0, AuthenticationByte.Card);
 
                                 foreach (var employee in employees)
                                 {
@@ -212,11 +212,11 @@ namespace WorkingHours.Views
                                     {
                                         if (employee.Card.Controllers.Any(c => c.Id == controller.Id))
                                         {
-                                            d.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
+                                            dnsCommunication.AddCommand(ControllerCommandType.WriteCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, employee.Card.Pin ?? 0, employee.Card.Authentication);
                                         }
                                         else
                                         {
-                                            d.AddCommand(ControllerCommandType.RemoveCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, 0, AuthenticationByte.Card);
+                                            dnsCommunication.AddCommand(ControllerCommandType.RemoveCardFromSync, controller.NodeId, employee.ControllerPosition, employee.Card.FirstPart, employee.Card.SecondPart, 0, AuthenticationByte.Card);
                                         }
                                     }
                                     else
