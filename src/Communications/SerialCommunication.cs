@@ -214,7 +214,7 @@ namespace WorkingHours.Communications
         {
             try
             {
-                var tmpCommand = new ControllerCommandViewModel()
+                var newCommand = new ControllerCommandViewModel()
                 {
                     Command = command,
                     NodeId = nodeId,
@@ -224,8 +224,8 @@ namespace WorkingHours.Communications
                     Pin = pin,
                     Authentication = authentication,
                 };
-                this.commands.Add(tmpCommand);
-                log.Debug(nameof(AddCommand), UserService.username, "Command:" + tmpCommand, "Success");
+                this.commands.Add(newCommand);
+                log.Debug(nameof(AddCommand), UserService.username, "Command:" + newCommand, "Success");
             }
             catch (Exception ex)
             {
