@@ -157,26 +157,26 @@ namespace WorkingHours.Controllers
             try
             {
                 DateTime date = DateTime.Now;
-                byte[] date1 = new byte[7];
-                date1[0] = BitConverter.GetBytes(date.Second)[0];
-                date1[1] = BitConverter.GetBytes(date.Minute)[0];
-                date1[2] = BitConverter.GetBytes(date.Hour)[0];
-                date1[3] = BitConverter.GetBytes((int)date.DayOfWeek + 1)[0];
-                date1[4] = BitConverter.GetBytes(date.Day)[0];
-                date1[5] = BitConverter.GetBytes(date.Month)[0];
-                date1[6] = BitConverter.GetBytes((date.Year % 100))[0];
+                byte[] dateBytes = new byte[7];
+                dateBytes[0] = BitConverter.GetBytes(date.Second)[0];
+                dateBytes[1] = BitConverter.GetBytes(date.Minute)[0];
+                dateBytes[2] = BitConverter.GetBytes(date.Hour)[0];
+                dateBytes[3] = BitConverter.GetBytes((int)date.DayOfWeek + 1)[0];
+                dateBytes[4] = BitConverter.GetBytes(date.Day)[0];
+                dateBytes[5] = BitConverter.GetBytes(date.Month)[0];
+                dateBytes[6] = BitConverter.GetBytes((date.Year % 100))[0];
 
                 byte[] packet;
                 switch (type)
                 {
                     case ControllerDataPacketType.Standard:
-                        packet = CreateStandardDataPacket(setRTCHead.Concat(date1).ToArray(), nodeId);
+                        packet = CreateStandardDataPacket(setRTCHead.Concat(dateBytes).ToArray(), nodeId);
                         break;
                     case ControllerDataPacketType.Extended:
-                        packet = CreateStandardDataPacket(setRTCHead.Concat(date1).ToArray(), nodeId);
+                        packet = CreateStandardDataPacket(setRTCHead.Concat(dateBytes).ToArray(), nodeId);
                         break;
                     default:
-                        packet = CreateStandardDataPacket(setRTCHead.Concat(date1).ToArray(), nodeId);
+                        packet = CreateStandardDataPacket(setRTCHead.Concat(dateBytes).ToArray(), nodeId);
                         break;
                 }
                 log.Info("SetRTC", UserService.username, string.Format($"NodeId:{nodeId};Type:{type};Value:{BitConverter.ToString(packet ?? Encoding.ASCII.GetBytes("null"))}"), "Success");

@@ -65,7 +65,7 @@ namespace WorkingHours.Controllers
         //Echo Head V430
         public readonly byte[] echoHead_V430 = new byte[] { 0x7E, 0x07, 0x00 };
 
-        //Date Head
+        //Data Head
         public readonly byte[] dataHead = new byte[] { 0x7E, 0x21, 0x00 };
 
         //Write Event On Display Head
@@ -454,32 +454,32 @@ namespace WorkingHours.Controllers
         {
             try
             {
-                List<byte> array = new List<byte>();
+                List<byte> eventToWrite = new List<byte>();
                 byte[] encodedemployee = Encoding.Default.GetBytes(" " + ControllerCommon.ConvertToASCII(Event.Employee));
                 int length = encodedemployee.Count();
                 for (int i = 0; i < 17; i++)
                 {
-                    array.Add(i < length ? encodedemployee[i] : (byte)0x20);
+                    eventToWrite.Add(i < length ? encodedemployee[i] : (byte)0x20);
                 }
 
                 byte[] encodedeventtype = Encoding.Default.GetBytes(ValueConverters.EventTypeToStringConverter.ConvertForController(Event.Type));
                 length = encodedeventtype.Count();
                 for (int i = 0; i < 16; i++)
                 {
-                    array.Add(i < length ? encodedeventtype[i] : (byte)0x20);
+                    eventToWrite.Add(i < length ? encodedeventtype[i] : (byte)0x20);
                 }
 
                 byte[] writeevent;
                 switch (type)
                 {
                     case Services.ControllerDataPacketType.Standard:
-                        writeevent = CreateStandardDataPacket(WriteEventOnDisplayHead.Concat(array).ToArray(), nodeId);
+                        writeevent = CreateStandardDataPacket(WriteEventOnDisplayHead.Concat(eventToWrite).ToArray(), nodeId);
                         break;
                     case Services.ControllerDataPacketType.Extended:
-                        writeevent = CreateStandardDataPacket(WriteEventOnDisplayHead.Concat(array).ToArray(), nodeId);
+                        writeevent = CreateStandardDataPacket(WriteEventOnDisplayHead.Concat(eventToWrite).ToArray(), nodeId);
                         break;
                     default:
-                        writeevent = CreateStandardDataPacket(WriteEventOnDisplayHead.Concat(array).ToArray(), nodeId);
+                        writeevent = CreateStandardDataPacket(WriteEventOnDisplayHead.Concat(eventToWrite).ToArray(), nodeId);
                         break;
                 }
                 log.Info($"{nameof(WriteEventOnDisplay)}", Services.UserService.username, $"NodeId:{nodeId};Type:{type};Event:{Event.ToString()};Value:{BitConverter.ToString(writeevent ?? Encoding.ASCII.GetBytes("null"))}", "Success");
