@@ -10,19 +10,19 @@ namespace WorkingHours.Services
 
         public static void SetAuthentication(EmployeeViewModel model)
         {
-            int? nullableByte = 0;
+            int? noCardPart = 0;
             if (model.UseCard == true && model.UsePin == false && model.UseFingerprint == false)
             {
                 model.Authentication = AuthenticationByte.Card;
             }
             else if (model.UseCard == false && model.UsePin == true && model.UseFingerprint == false)
             {
-                model.Card1Part = model.Card2Part = nullableByte;
+                model.Card1Part = model.Card2Part = noCardPart;
                 model.Authentication = AuthenticationByte.Pin;
             }
             else if (model.UseCard == false && model.UsePin == false && model.UseFingerprint == true)
             {
-                model.Card1Part = model.Card2Part = nullableByte;
+                model.Card1Part = model.Card2Part = noCardPart;
                 model.Authentication = AuthenticationByte.Fingerprint;
             }
             else if (model.UseCard == true && model.UsePin == true && model.UseFingerprint == false)
@@ -42,7 +42,7 @@ namespace WorkingHours.Services
             }
             else if (model.UseCard == false && model.UsePin == true && model.UseFingerprint == true)
             {
-                model.Card1Part = model.Card2Part = nullableByte;
+                model.Card1Part = model.Card2Part = noCardPart;
                 model.Authentication = AuthenticationByte.PinFingerprint;
             }
             else if (model.UseCard == true && model.UsePin == true && model.UseFingerprint == true)
