@@ -54,7 +54,7 @@ namespace WorkingHours.Views
                     return;
                 }
                 var employees = db.Employees.Where(em => em.Employed);
-                var employeesAsPairs = employees.Select(em => new { em.Id, FullNameAndPersonalNumber = em.Name + " " + em.Surname + ", " + (object)em.PersonalNumber }).OrderBy(em => em.FullNameAndPersonalNumber).ToList();
+                var employeesAsPairs = employees.Select(em => new { em.Id, FullNameAndPersonalNumber = em.Name + " " + em.Surname + ", " + em.PersonalNumber }).OrderBy(em => em.FullNameAndPersonalNumber).ToList();
                 employeesAsPairs.Insert(0, new { Id = 0, FullNameAndPersonalNumber = Reports.CurrentReport_Filter_AllEmployees });
                 Employee_sl.ItemsSource = employeesAsPairs;
                 Employee_sl.SelectedIndex = 0;

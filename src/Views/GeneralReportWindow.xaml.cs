@@ -860,7 +860,7 @@ namespace WorkingHours.Views
                     }
                     if (breakTotal != null)
                     {
-                        if (minutesSum > (int?)breakTotal)
+                        if (minutesSum > breakTotal)
                         {
                             item.BreakModel.TotalExceeded = true;
                         }

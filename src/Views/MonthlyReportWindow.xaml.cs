@@ -52,7 +52,7 @@ namespace WorkingHours.Views
 
                     filters.BusinessUnits.Insert(0, new BusinessUnit { Id = 0, Name = WorkingHours.Resources.Reports.MonthlyReport_Filter_AllBusinessUnits });
                     filters.WorkPositions.Insert(0, new WorkPosition { Id = 0, Name = WorkingHours.Resources.Reports.MonthlyReport_Filter_AllWorkPositions });
-                    filters.Employees.Insert(0, new Employee { Id = 0, Name = WorkingHours.Resources.Reports.MonthlyReport_Filter_AllEmployees, PersonalNumber = (int)filters.Employees.Count});
+                    filters.Employees.Insert(0, new Employee { Id = 0, Name = WorkingHours.Resources.Reports.MonthlyReport_Filter_AllEmployees, PersonalNumber = filters.Employees.Count});
                     Report_rv.Load += Report_Load;
                 }
                 log.Info(nameof(MonthlyReportWindow), UserService.username, $"Filters:{filters}", "Success");
@@ -124,7 +124,7 @@ namespace WorkingHours.Views
                         {
                             EmployeeId = em.Id,
                             EmployeeFullName = em.Name + " " + em.Surname,
-                            EmployeePersonalNumber = (int)em.PersonalNumber,
+                            EmployeePersonalNumber = em.PersonalNumber,
                         }).OrderBy(em => em.EmployeeFullName).ToList();
 
 
@@ -139,7 +139,7 @@ namespace WorkingHours.Views
                                 TableHeaderTotal = WorkingHours.Resources.Reports.Monthly_TableHeader_Total,
                             }
                         };
-                        reportItemsDataSource.Value = GetMonthsBetween((DateTime)filters.From, (DateTime)filters.To);
+                        reportItemsDataSource.Value = GetMonthsBetween(filters.From, filters.To);
                         Report_rv.RefreshReport();
                     }
                     log.Info(nameof(ShowButton_Click), UserService.username, $"Filters:{filters}", "Success");
@@ -178,7 +178,7 @@ namespace WorkingHours.Views
                     Report_rv.LocalReport.DataSources.Add(reportDataSource);
                     
                     reportItemsDataSource.Name = "MonthlyReportItemDataset";
-                    reportItemsDataSource.Value = GetMonthsBetween((DateTime)filters!.From!, (DateTime)filters.To);
+                    reportItemsDataSource.Value = GetMonthsBetween(filters!.From, filters.To);
                     Report_rv.LocalReport.DataSources.Add(reportItemsDataSource);
                     
                     Report_rv.LocalReport.ReportEmbeddedResource = "WorkingHours.Reports.MonthlyReport.rdlc";
@@ -609,7 +609,7 @@ namespace WorkingHours.Views
         {
             using (var context = new WorkingHoursDBContext())
             {
-                return !entrance.WorkingSchedule.Working || context.Holidays.FirstOrDefault(h => DbFunctions.TruncateTime(h.Date) == (DateTime?)entrance.Created.Date) != null;
+                return !entrance.WorkingSchedule.Working || context.Holidays.FirstOrDefault(h => DbFunctions.TruncateTime(h.Date) == entrance.Created.Date) != null;
             }
         }
     }
