@@ -404,7 +404,7 @@ namespace WorkingHours.Views
                         Items = new List<GeneralSubreportItemViewModel>(),
                     };
                     double sum = 0;
-                    int barSum = 0;
+                    int breakSum = 0;
                     double sumOfficial = 0, sumPrivate = 0;
                     double overtime = 0, holidaySum = 0, sunday = 0, nightTime = 0;
                     int index = 0;
@@ -558,7 +558,7 @@ namespace WorkingHours.Views
                             int breaks = GetBreaks(employeeId, entrance.Created, exit.Created, item, entrance.WorkingSchedule);
                             if (model.Break)
                             {
-                                barSum += breaks;
+                                breakSum += breaks;
                             }
                             if (model.Official)
                             {
@@ -571,18 +571,18 @@ namespace WorkingHours.Views
                             #endregion
                             #region Correct start and end time
                             DateTime start = entrance.Created;
-                            DateTime end2 = exit.Created;
+                            DateTime finish = exit.Created;
                             if (isWorkingDay && !isHoliday && !regularEntranceEarly && !regularEntranceLate && entrance.WorkingSchedule.Type == WorkingHourType.Fixed)
                             {
                                 start = new DateTime(start.Year, start.Month, start.Day, (int)entrance.WorkingSchedule.StartHour, (int)entrance.WorkingSchedule.StartMinute, 0);
                             }
                             if (isWorkingDay && !isHoliday && !regularExitEarly && !regularExitLate && entrance.WorkingSchedule.Type == WorkingHourType.Fixed)
                             {
-                                end2 = new DateTime(end2.Year, end2.Month, end2.Day, (int)entrance.WorkingSchedule.EndHour, (int)entrance.WorkingSchedule.EndMinute, 0);
+                                finish = new DateTime(finish.Year, finish.Month, finish.Day, (int)entrance.WorkingSchedule.EndHour, (int)entrance.WorkingSchedule.EndMinute, 0);
                             }
                             #endregion
                             #region Day time
-                            TimeSpan totalTimeSpan = end2.Subtract(start);
+                            TimeSpan totalTimeSpan = finish.Subtract(start);
                             double totalMinutes = totalTimeSpan.TotalMinutes - privateTimeToRefill;
                             double overtimeMinutes = 0;
                             double holidayMinutes = 0;
@@ -594,7 +594,7 @@ namespace WorkingHours.Views
 
                             if (isWorkingDay && !isHoliday && !isSunday)
                             {
-                                nightTimeMinutes = EventService.CalculateNightTime(start.TimeOfDay, end2.TimeOfDay);
+                                nightTimeMinutes = EventService.CalculateNightTime(start.TimeOfDay, finish.TimeOfDay);
                                 if (entrance.WorkingSchedule.Type != WorkingHourType.Flexible)
                                 {
                                     if (regularEntranceEarly)
@@ -719,7 +719,7 @@ namespace WorkingHours.Views
                     subreportContainer.Model.HolidayTotal = string.Format("{0}:{1}:{2}", (int)holidaySum / 60, ((int)holidaySum % 60).ToString("00"), ((int)(((holidaySum % 60) - ((int)holidaySum % 60)) * 60)).ToString("00"));
                     subreportContainer.Model.SundayTotal = string.Format("{0}:{1}:{2}", (int)sunday / 60, ((int)sunday % 60).ToString("00"), ((int)(((sunday % 60) - ((int)sunday % 60)) * 60)).ToString("00"));
                     subreportContainer.Model.NightTimeTotal = string.Format("{0}:{1}:{2}", (int)nightTime / 60, ((int)nightTime % 60).ToString("00"), ((int)(((nightTime % 60) - ((int)nightTime % 60)) * 60)).ToString("00"));
-                    subreportContainer.Model.BreakTotal = barSum / 60 + ":" + (barSum % 60).ToString("00");
+                    subreportContainer.Model.BreakTotal = breakSum / 60 + ":" + (breakSum % 60).ToString("00");
                     subreportContainer.Model.OfficialTotal = (int)sumOfficial / 60 + ":" + ((int)sumOfficial % 60).ToString("00");
                     subreportContainer.Model.PrivateTotal = (int)sumPrivate / 60 + ":" + ((int)sumPrivate % 60).ToString("00");
                     #endregion
