@@ -306,51 +306,51 @@ namespace WorkingHours.Views
                     #region Subreports
                     case "GeneralSubreport":
                         int employeeId = int.Parse(e.Parameters.First().Values.First());
-                        var subreportDataSource2 = new ReportDataSource();
-                        var subreportItemDataSource2 = new ReportDataSource();
+                        var generalSubreportDataSource = new ReportDataSource();
+                        var generalSubreportItemDataSource = new ReportDataSource();
                         CreateContainer(employeeId);
-                        subreportDataSource2.Name = "GeneralSubreportDataset";
-                        subreportDataSource2.Value = new List<GeneralSubreportViewModel>() { subreportContainer.Model };
-                        subreportItemDataSource2.Name = "GeneralSubreportItemDataset";
-                        subreportItemDataSource2.Value = subreportContainer.Items;
-                        e.DataSources.Add(subreportDataSource2);
-                        e.DataSources.Add(subreportItemDataSource2);
+                        generalSubreportDataSource.Name = "GeneralSubreportDataset";
+                        generalSubreportDataSource.Value = new List<GeneralSubreportViewModel>() { subreportContainer.Model };
+                        generalSubreportItemDataSource.Name = "GeneralSubreportItemDataset";
+                        generalSubreportItemDataSource.Value = subreportContainer.Items;
+                        e.DataSources.Add(generalSubreportDataSource);
+                        e.DataSources.Add(generalSubreportItemDataSource);
                         break;
 
                     case "BreakSubreport":
-                        var subreportDataSource3 = new ReportDataSource();
-                        var subreportItemDataSource3 = new ReportDataSource();
+                        var breakSubreportDataSource = new ReportDataSource();
+                        var breakSubreportItemDataSource = new ReportDataSource();
                         int index = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
-                        subreportDataSource3.Name = "BreakSubreportDataset";
-                        subreportDataSource3.Value = new List<GeneralSubreportBreakViewModel>() { subreportContainer.Items[index].BreakModel };
-                        subreportItemDataSource3.Name = "BreakSubreportItemDataset";
-                        subreportItemDataSource3.Value = subreportContainer.Items[index].BreakItems;
-                        e.DataSources.Add(subreportDataSource3);
-                        e.DataSources.Add(subreportItemDataSource3);
+                        breakSubreportDataSource.Name = "BreakSubreportDataset";
+                        breakSubreportDataSource.Value = new List<GeneralSubreportBreakViewModel>() { subreportContainer.Items[index].BreakModel };
+                        breakSubreportItemDataSource.Name = "BreakSubreportItemDataset";
+                        breakSubreportItemDataSource.Value = subreportContainer.Items[index].BreakItems;
+                        e.DataSources.Add(breakSubreportDataSource);
+                        e.DataSources.Add(breakSubreportItemDataSource);
                         break;
 
                     case "OfficialLeaveSubreport":
-                        var subreportDataSource4 = new ReportDataSource();
-                        var subreportItemDataSource4 = new ReportDataSource();
-                        int index2 = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
-                        subreportDataSource4.Name = "OfficialLeaveSubreportDataset";
-                        subreportDataSource4.Value = new List<GeneralSubreportLeaveViewModel>() { subreportContainer.Items[index2].OfficialLeaveModel };
-                        subreportItemDataSource4.Name = "OfficialLeaveSubreportItemDataset";
-                        subreportItemDataSource4.Value = subreportContainer.Items[index2].OfficialLeaveItems;
-                        e.DataSources.Add(subreportDataSource4);
-                        e.DataSources.Add(subreportItemDataSource4);
+                        var officialLeaveSubreportDataSource = new ReportDataSource();
+                        var officialLeaveSubreportItemDataSource = new ReportDataSource();
+                        int officialLeaveIndex = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
+                        officialLeaveSubreportDataSource.Name = "OfficialLeaveSubreportDataset";
+                        officialLeaveSubreportDataSource.Value = new List<GeneralSubreportLeaveViewModel>() { subreportContainer.Items[officialLeaveIndex].OfficialLeaveModel };
+                        officialLeaveSubreportItemDataSource.Name = "OfficialLeaveSubreportItemDataset";
+                        officialLeaveSubreportItemDataSource.Value = subreportContainer.Items[officialLeaveIndex].OfficialLeaveItems;
+                        e.DataSources.Add(officialLeaveSubreportDataSource);
+                        e.DataSources.Add(officialLeaveSubreportItemDataSource);
                         break;
 
                     case "PrivateLeaveSubreport":
-                        var subreportDataSource5 = new ReportDataSource();
-                        var subreportItemDataSource5 = new ReportDataSource();
-                        int index3 = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
-                        subreportDataSource5.Name = "PrivateLeaveSubreportDataset";
-                        subreportDataSource5.Value = new List<GeneralSubreportLeaveViewModel>() { subreportContainer.Items[index3].PrivateLeaveModel };
-                        subreportItemDataSource5.Name = "PrivateLeaveSubreportItemDataset";
-                        subreportItemDataSource5.Value = subreportContainer.Items[index3].PrivateLeaveItems;
-                        e.DataSources.Add(subreportDataSource5);
-                        e.DataSources.Add(subreportItemDataSource5);
+                        var privateLeaveSubreportDataSource = new ReportDataSource();
+                        var privateLeaveSubreportItemDataSource = new ReportDataSource();
+                        int privateLeaveIndex = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
+                        privateLeaveSubreportDataSource.Name = "PrivateLeaveSubreportDataset";
+                        privateLeaveSubreportDataSource.Value = new List<GeneralSubreportLeaveViewModel>() { subreportContainer.Items[privateLeaveIndex].PrivateLeaveModel };
+                        privateLeaveSubreportItemDataSource.Name = "PrivateLeaveSubreportItemDataset";
+                        privateLeaveSubreportItemDataSource.Value = subreportContainer.Items[privateLeaveIndex].PrivateLeaveItems;
+                        e.DataSources.Add(privateLeaveSubreportDataSource);
+                        e.DataSources.Add(privateLeaveSubreportItemDataSource);
                         break;
                         #endregion
                 }
