@@ -204,9 +204,9 @@ namespace WorkingHours.Views
                     {
                         queryable = queryable.Where(em => em.WorkPositionId == model.WorkPositionId);
                     }
-                    var employeeIds = queryable.Select(em => new { Id = em.Id, PersonalNumber = em.PersonalNumber, Fullname = em.Name + " " + em.Surname}).OrderBy(em => em.Fullname).ToList();
+                    var employees = queryable.Select(em => new { Id = em.Id, PersonalNumber = em.PersonalNumber, Fullname = em.Name + " " + em.Surname}).OrderBy(em => em.Fullname).ToList();
 
-                    foreach (var em in employeeIds)
+                    foreach (var em in employees)
                     {
                         result.Add(GetEmployeeData(em.Id, em.Fullname, em.PersonalNumber));
                     }
