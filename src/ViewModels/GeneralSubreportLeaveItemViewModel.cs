@@ -24,11 +24,11 @@ namespace WorkingHours.ViewModels
 
         public override string ToString()
         {
-            StringBuilder breakData = new StringBuilder();
-            breakData.Append($"Entrance:{Entrance};");
-            breakData.Append($"Exit:{Exit};");
-            breakData.Append($"Total:{Total};");
-            return breakData.ToString();
+            StringBuilder leaveData = new StringBuilder();
+            leaveData.Append($"Entrance:{Entrance};");
+            leaveData.Append($"Exit:{Exit};");
+            leaveData.Append($"Total:{Total};");
+            return leaveData.ToString();
         }
     }
 }
