@@ -306,51 +306,51 @@ namespace WorkingHours.Views
                     #region Subreports
                     case "GeneralSubreport":
                         int employeeId = int.Parse(e.Parameters.First().Values.First());
-                        var subreportDataSource2 = new ReportDataSource();
-                        var subreportItemDataSource2 = new ReportDataSource();
+                        var generalSubreportDataSource = new ReportDataSource();
+                        var generalSubreportItemDataSource = new ReportDataSource();
                         CreateContainer(employeeId);
-                        subreportDataSource2.Name = "GeneralSubreportDataset";
-                        subreportDataSource2.Value = new List<GeneralSubreportViewModel>() { subreportContainer.Model };
-                        subreportItemDataSource2.Name = "GeneralSubreportItemDataset";
-                        subreportItemDataSource2.Value = subreportContainer.Items;
-                        e.DataSources.Add(subreportDataSource2);
-                        e.DataSources.Add(subreportItemDataSource2);
+                        generalSubreportDataSource.Name = "GeneralSubreportDataset";
+                        generalSubreportDataSource.Value = new List<GeneralSubreportViewModel>() { subreportContainer.Model };
+                        generalSubreportItemDataSource.Name = "GeneralSubreportItemDataset";
+                        generalSubreportItemDataSource.Value = subreportContainer.Items;
+                        e.DataSources.Add(generalSubreportDataSource);
+                        e.DataSources.Add(generalSubreportItemDataSource);
                         break;
 
                     case "BreakSubreport":
-                        var subreportDataSource3 = new ReportDataSource();
-                        var subreportItemDataSource3 = new ReportDataSource();
+                        var breakSubreportDataSource = new ReportDataSource();
+                        var breakSubreportItemDataSource = new ReportDataSource();
                         int index = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
-                        subreportDataSource3.Name = "BreakSubreportDataset";
-                        subreportDataSource3.Value = new List<GeneralSubreportBreakViewModel>() { subreportContainer.Items[index].BreakModel };
-                        subreportItemDataSource3.Name = "BreakSubreportItemDataset";
-                        subreportItemDataSource3.Value = subreportContainer.Items[index].BreakItems;
-                        e.DataSources.Add(subreportDataSource3);
-                        e.DataSources.Add(subreportItemDataSource3);
+                        breakSubreportDataSource.Name = "BreakSubreportDataset";
+                        breakSubreportDataSource.Value = new List<GeneralSubreportBreakViewModel>() { subreportContainer.Items[index].BreakModel };
+                        breakSubreportItemDataSource.Name = "BreakSubreportItemDataset";
+                        breakSubreportItemDataSource.Value = subreportContainer.Items[index].BreakItems;
+                        e.DataSources.Add(breakSubreportDataSource);
+                        e.DataSources.Add(breakSubreportItemDataSource);
                         break;
 
                     case "OfficialLeaveSubreport":
-                        var subreportDataSource4 = new ReportDataSource();
-                        var subreportItemDataSource4 = new ReportDataSource();
-                        int index2 = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
-                        subreportDataSource4.Name = "OfficialLeaveSubreportDataset";
-                        subreportDataSource4.Value = new List<GeneralSubreportLeaveViewModel>() { subreportContainer.Items[index2].OfficialLeaveModel };
-                        subreportItemDataSource4.Name = "OfficialLeaveSubreportItemDataset";
-                        subreportItemDataSource4.Value = subreportContainer.Items[index2].OfficialLeaveItems;
-                        e.DataSources.Add(subreportDataSource4);
-                        e.DataSources.Add(subreportItemDataSource4);
+                        var officialLeaveSubreportDataSource = new ReportDataSource();
+                        var officialLeaveSubreportItemDataSource = new ReportDataSource();
+                        int officialLeaveIndex = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
+                        officialLeaveSubreportDataSource.Name = "OfficialLeaveSubreportDataset";
+                        officialLeaveSubreportDataSource.Value = new List<GeneralSubreportLeaveViewModel>() { subreportContainer.Items[officialLeaveIndex].OfficialLeaveModel };
+                        officialLeaveSubreportItemDataSource.Name = "OfficialLeaveSubreportItemDataset";
+                        officialLeaveSubreportItemDataSource.Value = subreportContainer.Items[officialLeaveIndex].OfficialLeaveItems;
+                        e.DataSources.Add(officialLeaveSubreportDataSource);
+                        e.DataSources.Add(officialLeaveSubreportItemDataSource);
                         break;
 
                     case "PrivateLeaveSubreport":
-                        var subreportDataSource5 = new ReportDataSource();
-                        var subreportItemDataSource5 = new ReportDataSource();
-                        int index3 = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
-                        subreportDataSource5.Name = "PrivateLeaveSubreportDataset";
-                        subreportDataSource5.Value = new List<GeneralSubreportLeaveViewModel>() { subreportContainer.Items[index3].PrivateLeaveModel };
-                        subreportItemDataSource5.Name = "PrivateLeaveSubreportItemDataset";
-                        subreportItemDataSource5.Value = subreportContainer.Items[index3].PrivateLeaveItems;
-                        e.DataSources.Add(subreportDataSource5);
-                        e.DataSources.Add(subreportItemDataSource5);
+                        var privateLeaveSubreportDataSource = new ReportDataSource();
+                        var privateLeaveSubreportItemDataSource = new ReportDataSource();
+                        int privateLeaveIndex = int.Parse(e.Parameters.FirstOrDefault(p => p.Name == "Index")?.Values.FirstOrDefault());
+                        privateLeaveSubreportDataSource.Name = "PrivateLeaveSubreportDataset";
+                        privateLeaveSubreportDataSource.Value = new List<GeneralSubreportLeaveViewModel>() { subreportContainer.Items[privateLeaveIndex].PrivateLeaveModel };
+                        privateLeaveSubreportItemDataSource.Name = "PrivateLeaveSubreportItemDataset";
+                        privateLeaveSubreportItemDataSource.Value = subreportContainer.Items[privateLeaveIndex].PrivateLeaveItems;
+                        e.DataSources.Add(privateLeaveSubreportDataSource);
+                        e.DataSources.Add(privateLeaveSubreportItemDataSource);
                         break;
                         #endregion
                 }
@@ -404,7 +404,7 @@ namespace WorkingHours.Views
                         Items = new List<GeneralSubreportItemViewModel>(),
                     };
                     double sum = 0;
-                    int barSum = 0;
+                    int breakSum = 0;
                     double sumOfficial = 0, sumPrivate = 0;
                     double overtime = 0, holidaySum = 0, sunday = 0, nightTime = 0;
                     int index = 0;
@@ -558,7 +558,7 @@ namespace WorkingHours.Views
                             int breaks = GetBreaks(employeeId, entrance.Created, exit.Created, item, entrance.WorkingSchedule);
                             if (model.Break)
                             {
-                                barSum += breaks;
+                                breakSum += breaks;
                             }
                             if (model.Official)
                             {
@@ -571,18 +571,18 @@ namespace WorkingHours.Views
                             #endregion
                             #region Correct start and end time
                             DateTime start = entrance.Created;
-                            DateTime end2 = exit.Created;
+                            DateTime finish = exit.Created;
                             if (isWorkingDay && !isHoliday && !regularEntranceEarly && !regularEntranceLate && entrance.WorkingSchedule.Type == WorkingHourType.Fixed)
                             {
                                 start = new DateTime(start.Year, start.Month, start.Day, (int)entrance.WorkingSchedule.StartHour, (int)entrance.WorkingSchedule.StartMinute, 0);
                             }
                             if (isWorkingDay && !isHoliday && !regularExitEarly && !regularExitLate && entrance.WorkingSchedule.Type == WorkingHourType.Fixed)
                             {
-                                end2 = new DateTime(end2.Year, end2.Month, end2.Day, (int)entrance.WorkingSchedule.EndHour, (int)entrance.WorkingSchedule.EndMinute, 0);
+                                finish = new DateTime(finish.Year, finish.Month, finish.Day, (int)entrance.WorkingSchedule.EndHour, (int)entrance.WorkingSchedule.EndMinute, 0);
                             }
                             #endregion
                             #region Day time
-                            TimeSpan totalTimeSpan = end2.Subtract(start);
+                            TimeSpan totalTimeSpan = finish.Subtract(start);
                             double totalMinutes = totalTimeSpan.TotalMinutes - privateTimeToRefill;
                             double overtimeMinutes = 0;
                             double holidayMinutes = 0;
@@ -594,7 +594,7 @@ namespace WorkingHours.Views
 
                             if (isWorkingDay && !isHoliday && !isSunday)
                             {
-                                nightTimeMinutes = EventService.CalculateNightTime(start.TimeOfDay, end2.TimeOfDay);
+                                nightTimeMinutes = EventService.CalculateNightTime(start.TimeOfDay, finish.TimeOfDay);
                                 if (entrance.WorkingSchedule.Type != WorkingHourType.Flexible)
                                 {
                                     if (regularEntranceEarly)
@@ -719,7 +719,7 @@ namespace WorkingHours.Views
                     subreportContainer.Model.HolidayTotal = string.Format("{0}:{1}:{2}", (int)holidaySum / 60, ((int)holidaySum % 60).ToString("00"), ((int)(((holidaySum % 60) - ((int)holidaySum % 60)) * 60)).ToString("00"));
                     subreportContainer.Model.SundayTotal = string.Format("{0}:{1}:{2}", (int)sunday / 60, ((int)sunday % 60).ToString("00"), ((int)(((sunday % 60) - ((int)sunday % 60)) * 60)).ToString("00"));
                     subreportContainer.Model.NightTimeTotal = string.Format("{0}:{1}:{2}", (int)nightTime / 60, ((int)nightTime % 60).ToString("00"), ((int)(((nightTime % 60) - ((int)nightTime % 60)) * 60)).ToString("00"));
-                    subreportContainer.Model.BreakTotal = barSum / 60 + ":" + (barSum % 60).ToString("00");
+                    subreportContainer.Model.BreakTotal = breakSum / 60 + ":" + (breakSum % 60).ToString("00");
                     subreportContainer.Model.OfficialTotal = (int)sumOfficial / 60 + ":" + ((int)sumOfficial % 60).ToString("00");
                     subreportContainer.Model.PrivateTotal = (int)sumPrivate / 60 + ":" + ((int)sumPrivate % 60).ToString("00");
                     #endregion
@@ -860,7 +860,7 @@ namespace WorkingHours.Views
                     }
                     if (breakTotal != null)
                     {
-                        if (minutesSum > (int?)breakTotal)
+                        if (minutesSum > breakTotal)
                         {
                             item.BreakModel.TotalExceeded = true;
                         }
