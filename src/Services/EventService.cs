@@ -166,7 +166,7 @@ namespace WorkingHours.Services
                                     if (previousEvent != null && previousEvent.Type == EventType.PauseExit)
                                     {
                                         var breakTotal = (eventToCheck.Created.Subtract(previousEvent.Created)).TotalMinutes;
-                                        if (breakTotal > (double?)(eventToCheck.WorkingSchedule.BreakTotal) && eventToCheck.WorkingSchedule.BreakTotal != null)
+                                        if (breakTotal > eventToCheck.WorkingSchedule.BreakTotal && eventToCheck.WorkingSchedule.BreakTotal != null)
                                         {
                                             notice = Resources.Events.Event_Notice_TooMuchBreak;
                                             validity = EventValidityType.Warning;
@@ -310,7 +310,7 @@ namespace WorkingHours.Services
                                     if (previousEvent != null && previousEvent.Type == EventType.PauseExit)
                                     {
                                         var breakTotal = (eventToCheck.Created.Subtract(previousEvent.Created)).TotalMinutes;
-                                        if (breakTotal > (double?)(eventToCheck.WorkingSchedule.BreakTotalMax != null ? eventToCheck.WorkingSchedule.BreakTotalMax : eventToCheck.WorkingSchedule.BreakTotal) &&
+                                        if (breakTotal > (eventToCheck.WorkingSchedule.BreakTotalMax != null ? eventToCheck.WorkingSchedule.BreakTotalMax : eventToCheck.WorkingSchedule.BreakTotal) &&
                                             (eventToCheck.WorkingSchedule.BreakTotalMax != null || eventToCheck.WorkingSchedule.BreakTotal != null))
                                         {
                                             notice = Resources.Events.Event_Notice_TooMuchBreak;
@@ -344,7 +344,7 @@ namespace WorkingHours.Services
                                 if (previousEvent != null && previousEvent.Type == EventType.PauseExit)
                                 {
                                     var breakTotal = (eventToCheck.Created.Subtract(previousEvent.Created)).TotalMinutes;
-                                    if (breakTotal > (double?)(eventToCheck.WorkingSchedule.BreakTotal) && eventToCheck.WorkingSchedule.BreakTotal != null)
+                                    if (breakTotal > eventToCheck.WorkingSchedule.BreakTotal && eventToCheck.WorkingSchedule.BreakTotal != null)
                                     {
                                         notice = Resources.Events.Event_Notice_TooMuchBreak;
                                         validity = EventValidityType.Warning;
@@ -665,7 +665,7 @@ namespace WorkingHours.Services
                                                 else
                                                 {
                                                     double closingTime = (newEvent.Created.Subtract(lastRegularEntrance.Created)).TotalHours;
-                                                    if (closingTime > (double?)lastRegularEntrance.WorkingSchedule.ClosingHours &&
+                                                    if (closingTime > lastRegularEntrance.WorkingSchedule.ClosingHours &&
                                                         lastRegularEntrance.WorkingSchedule.ClosingHours != null)
                                                     {
                                                         newEvent.Type = EventType.RegularEntrance;
@@ -687,7 +687,7 @@ namespace WorkingHours.Services
                                                     else
                                                     {
                                                         double closingTime = (newEvent.Created.Subtract(lastRegularEntrance.Created)).TotalHours;
-                                                        if (closingTime > (double?)lastRegularEntrance.WorkingSchedule.ClosingHours &&
+                                                        if (closingTime > lastRegularEntrance.WorkingSchedule.ClosingHours &&
                                                             lastRegularEntrance.WorkingSchedule.ClosingHours != null)
                                                         {
                                                             newEvent.Type = EventType.RegularEntrance;
@@ -777,7 +777,7 @@ namespace WorkingHours.Services
                                                 else
                                                 {
                                                     double closingTime = (newEvent.Created.Subtract(lastRegularEntrance.Created)).TotalHours;
-                                                    if (closingTime > (double?)lastRegularEntrance.WorkingSchedule.ClosingHours &&
+                                                    if (closingTime > lastRegularEntrance.WorkingSchedule.ClosingHours &&
                                                         lastRegularEntrance.WorkingSchedule.ClosingHours != null)
                                                     {
                                                         newEvent.Type = EventType.RegularEntrance;
@@ -799,7 +799,7 @@ namespace WorkingHours.Services
                                                     else
                                                     {
                                                         double closingTime = (newEvent.Created.Subtract(lastRegularEntrance.Created)).TotalHours;
-                                                        if (closingTime > (double?)lastRegularEntrance.WorkingSchedule.ClosingHours &&
+                                                        if (closingTime > lastRegularEntrance.WorkingSchedule.ClosingHours &&
                                                             lastRegularEntrance.WorkingSchedule.ClosingHours != null)
                                                         {
                                                             newEvent.Type = EventType.RegularEntrance;
@@ -1266,7 +1266,7 @@ namespace WorkingHours.Services
                                     else
                                     {
                                         double closingTime = (parsedEvent.Created.Subtract(lastRegularEntrance.Created)).TotalHours;
-                                        if (closingTime > (double?)lastRegularEntrance.WorkingSchedule.ClosingHours &&
+                                        if (closingTime > lastRegularEntrance.WorkingSchedule.ClosingHours &&
                                             lastRegularEntrance.WorkingSchedule.ClosingHours != null)
                                         {
                                             eventType = EventType.RegularEntrance;
