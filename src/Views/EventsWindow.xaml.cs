@@ -60,7 +60,7 @@ namespace WorkingHours.Views
 					.Select(ev => new EnumForCombobox()
 					{
 						Id = (byte)ev,
-						Name = ((EventType)ev).ConvertFromCode()
+						Name = ev.ConvertFromCode()
 					}).ToList();
 
 				eventTypes.Insert(0, new EnumForCombobox() { Id = 0, Name = Events.Events_AllEventTypes });
