@@ -465,8 +465,7 @@ namespace WorkingHours.Views
 		{
 			try
 			{
-				var selected = Events_dg.SelectedItem;
-				if (selected is EventViewModel item)
+				if (Events_dg.SelectedItem is EventViewModel item)
 				{
 					var eventToRemove = db.Events.FirstOrDefault(ev => ev.Id == item.Id);
 					if (eventToRemove != null)

@@ -288,7 +288,7 @@ namespace WorkingHours.Views
 
         private Event NewEvent(NewEventViewModel model)
         {
-            var newEvent = new Event
+            return new Event
             {
                 EmployeeId = model.EmployeeId,
                 Created = model.Created,
@@ -325,8 +325,6 @@ namespace WorkingHours.Views
                 AddedBy = UserService.username,
                 Authentication = AuthenticationType.Manual
             };
-
-            return newEvent;
         }
 
         private void NewEventViewModel(NewEventViewModel model, long eventId)

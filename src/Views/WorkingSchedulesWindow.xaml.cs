@@ -135,8 +135,7 @@ namespace WorkingHours.Views
         {
             try
             {
-                object value = Schedules_gd.SelectedItem;
-                if (value is WorkingScheduleItemViewModel item)
+                if (Schedules_gd.SelectedItem is WorkingScheduleItemViewModel item)
                 {
                     WorkingSchedule model = db.WorkingSchedules.FirstOrDefault(ws => ws.Id == item.Id);
                     if (model != null)
