@@ -254,12 +254,12 @@ namespace WorkingHours.Views
         {
             try
             {
-                var eventViewModel = EventService.CheckEvent(selectedEvent.Id);
+                var check = EventService.CheckEvent(selectedEvent.Id);
                 selectedEvent.Changed = true;
                 selectedEvent.Created = model.Created;
                 selectedEvent.Type = model.EventType;
-                selectedEvent.Notice = eventViewModel.Notice;
-                selectedEvent.EventValidity = eventViewModel.EventValidity;
+                selectedEvent.Notice = check.Notice;
+                selectedEvent.EventValidity = check.EventValidity;
                 log.Info("ConfirmButton_Click", UserService.username, string.Format("Event id:{0}", selectedEvent.Id), "ChangeEventViewModel");
             }
             catch (Exception exc)

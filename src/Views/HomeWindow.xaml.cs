@@ -219,14 +219,14 @@ namespace WorkingHours.Views
                         Authentication = ev.Authentication,
                     }).OrderByDescending(ev => ev.Created).ToList();
 
-                foreach (EventViewModel e1 in eventRange)
+                foreach (EventViewModel ev in eventRange)
                 {
-                    CheckEventViewModel evmodel = EventService.CheckEvent(e1.Id);
+                    CheckEventViewModel check = EventService.CheckEvent(ev.Id);
 
-                    e1.Notice = evmodel.Notice;
-                    e1.EventValidity = evmodel.EventValidity;
+                    ev.Notice = check.Notice;
+                    ev.EventValidity = check.EventValidity;
 
-                    App.events.Events.Add(e1);
+                    App.events.Events.Add(ev);
                 }
 
                 this.log.Info(nameof(DbWorker_DoWork), UserService.username, $"From:{from};To:{to}");
@@ -451,11 +451,11 @@ namespace WorkingHours.Views
         {
             try
             {
-                BusinessUnitsWindow companiesWindow = new BusinessUnitsWindow();
+                BusinessUnitsWindow businessUnitsWindow = new BusinessUnitsWindow();
 
                 this.log.Info(nameof(BusinessUnitsButton_Click), UserService.username, customisedMessage: "Success: Before");
 
-                companiesWindow.ShowDialog();
+                businessUnitsWindow.ShowDialog();
 
                 this.log.Info(nameof(BusinessUnitsButton_Click), UserService.username, customisedMessage: "Success: After");
             }
