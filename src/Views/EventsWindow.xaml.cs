@@ -60,7 +60,7 @@ namespace WorkingHours.Views
 					.Select(ev => new EnumForCombobox()
 					{
 						Id = (byte)ev,
-						Name = ((EventType)ev).ConvertFromCode()
+						Name = ev.ConvertFromCode()
 					}).ToList();
 
 				eventTypes.Insert(0, new EnumForCombobox() { Id = 0, Name = Events.Events_AllEventTypes });
@@ -465,8 +465,7 @@ namespace WorkingHours.Views
 		{
 			try
 			{
-				var selected = Events_dg.SelectedItem;
-				if (selected is EventViewModel item)
+				if (Events_dg.SelectedItem is EventViewModel item)
 				{
 					var eventToRemove = db.Events.FirstOrDefault(ev => ev.Id == item.Id);
 					if (eventToRemove != null)
